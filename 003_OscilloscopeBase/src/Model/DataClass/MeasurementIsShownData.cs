@@ -1,0 +1,28 @@
+namespace OscilloscopeBase.Model.DataClass
+{
+	/// <summary>
+	/// Carries a command parameter together with the measurement row it applies to.
+	/// </summary>
+	public class MeasurementIsShownData
+	{
+		public MeasurementIsShownData()
+		{
+		}
+	
+		
+		private string paramemter = null;
+        public string Paramemter
+        {
+            get { return paramemter; }
+            set { paramemter = value; }
+        }
+
+        private Table_Measurement selectedItem = null;
+		public Table_Measurement SelectedItem
+		{
+		               get { return selectedItem; } 
+		               set { selectedItem = value; } 
+		}
+		
+	}
+}
