@@ -401,7 +401,7 @@ namespace Prj_DataTracer.Model
         /// </summary>
         public OscilloscopeBase.Model.ScopeChannel AddDataDevice(DeviceInfo.DeviceDataType dataType, Int32 sampleSrcNo, String symbolName, String deviceName, Color lineColor)
         {
-            OscilloscopeBase.Model.ScopeChannel.ScopeChannelType channelType = (dataType == DeviceInfo.DeviceDataType.Bool) ? OscilloscopeBase.Model.ScopeChannel.ScopeChannelType.Bool : OscilloscopeBase.Model.ScopeChannel.ScopeChannelType.Number;
+            OscilloscopeBase.Model.ScopeChannel.ScopeChannelType channelType = (dataType == DeviceInfo.DeviceDataType.Type_Bit) ? OscilloscopeBase.Model.ScopeChannel.ScopeChannelType.ScopeChannelBool : OscilloscopeBase.Model.ScopeChannel.ScopeChannelType.ScopeChannelNumeric;
             String compositeSymbol = GetCompositeSymbolName(sampleSrcNo, symbolName);
             OscilloscopeBase.Model.ScopeChannel channel = this.mgr.AddOneChannel(channelType, compositeSymbol, lineColor);
 
@@ -433,8 +433,8 @@ namespace Prj_DataTracer.Model
             if (this.deviceMap == null)
                 return;
 
-            DeviceInfo.DeviceDataType[] dataTypeArray = { DeviceInfo.DeviceDataType.Bool, DeviceInfo.DeviceDataType.Word,
-                                                            DeviceInfo.DeviceDataType.DWord, DeviceInfo.DeviceDataType.Real };
+            DeviceInfo.DeviceDataType[] dataTypeArray = { DeviceInfo.DeviceDataType.Type_Bit, DeviceInfo.DeviceDataType.Type_Word,
+                                                            DeviceInfo.DeviceDataType.Type_DWord, DeviceInfo.DeviceDataType.Type_Real };
             OrderedDictionary orderMap = new OrderedDictionary();
             Int16 index = 0;
 
@@ -702,7 +702,7 @@ namespace Prj_DataTracer.Model
 
                         ScopeChannel channel = itorMap.Value.Channel;
 
-                        if (dataType == DeviceInfo.DeviceDataType.Bool)
+                        if (dataType == DeviceInfo.DeviceDataType.Type_Bit)
                         {
                             if (valueArray1 == null)
                                 throw (new Exception("bR"));
@@ -715,7 +715,7 @@ namespace Prj_DataTracer.Model
                                 } // eof foreach
                             } // eof if...else...
                         } // eof if
-                        else if (dataType == DeviceInfo.DeviceDataType.Word || dataType == DeviceInfo.DeviceDataType.DWord)
+                        else if (dataType == DeviceInfo.DeviceDataType.Type_Word || dataType == DeviceInfo.DeviceDataType.Type_DWord)
                         {
                             if (valueArray2 == null)
                                 throw (new Exception("wR"));
@@ -727,7 +727,7 @@ namespace Prj_DataTracer.Model
                                 } // eof forewach
                             } // eof if...else...
                         } // eof if
-                        else if (dataType == DeviceInfo.DeviceDataType.Real)
+                        else if (dataType == DeviceInfo.DeviceDataType.Type_Real)
                         {
                             if (valueArray3 == null)
                                 throw (new Exception("rR"));
@@ -1346,15 +1346,15 @@ namespace Prj_DataTracer.Model
         public DeviceInfo.DeviceDataType ChkSrcDataType(String dataType)
         {
             if (dataType.Equals("BOOL", StringComparison.OrdinalIgnoreCase))
-                return (DeviceInfo.DeviceDataType.Bool);
+                return (DeviceInfo.DeviceDataType.Type_Bit);
             else if (dataType.Equals("WORD", StringComparison.OrdinalIgnoreCase) || dataType.Equals("INT", StringComparison.OrdinalIgnoreCase)
                         || dataType.Equals("COUNTER", StringComparison.OrdinalIgnoreCase) || dataType.Equals("TIMER", StringComparison.OrdinalIgnoreCase))
-                return (DeviceInfo.DeviceDataType.Word);
+                return (DeviceInfo.DeviceDataType.Type_Word);
             else if (dataType.Equals("DWORD", StringComparison.OrdinalIgnoreCase) || dataType.Equals("DINT", StringComparison.OrdinalIgnoreCase)
                         || dataType.Equals("HCOUNTER", StringComparison.OrdinalIgnoreCase))
-                return (DeviceInfo.DeviceDataType.DWord);
+                return (DeviceInfo.DeviceDataType.Type_DWord);
             else if (dataType.Equals("REAL", StringComparison.OrdinalIgnoreCase))
-                return (DeviceInfo.DeviceDataType.Real);
+                return (DeviceInfo.DeviceDataType.Type_Real);
             else
                 throw (new Exception("Not Recognized DataType"));
         }

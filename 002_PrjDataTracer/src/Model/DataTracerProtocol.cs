@@ -257,12 +257,12 @@ namespace Prj_DataTracer.Model
             byte[] word1 = BitConverter.GetBytes((Int32)samplingConfig.TriggerCondition.Word1);
             byte[] word2 = BitConverter.GetBytes((Int32)samplingConfig.TriggerCondition.Word2);
 
-            if (dev == DeviceInfo.DeviceDataType.Word || dev == DeviceInfo.DeviceDataType.DWord)
+            if (dev == DeviceInfo.DeviceDataType.Type_Word || dev == DeviceInfo.DeviceDataType.Type_DWord)
             {
                 word1 = BitConverter.GetBytes((Int32)samplingConfig.TriggerCondition.Word1);
                 word2 = BitConverter.GetBytes((Int32)samplingConfig.TriggerCondition.Word2);
             }
-            else if (dev == DeviceInfo.DeviceDataType.Real)
+            else if (dev == DeviceInfo.DeviceDataType.Type_Real)
             {
                 // For Real, the IEEE single-precision bit pattern is sent as a raw uint32, not the
                 // numeric value.
@@ -452,7 +452,7 @@ namespace Prj_DataTracer.Model
             // High byte is the data type and low byte is the condition or compare op, the same
             // packing GenFunc42xxAct8002ReqPacket uses.
             DeviceInfo.DeviceDataType dType = (DeviceInfo.DeviceDataType)(intAlertType >> 8);
-            if (dType == DeviceInfo.DeviceDataType.Bit)
+            if (dType == DeviceInfo.DeviceDataType.Type_Bit)
             {
                 // Bit type
                 TracerTriggerCondition.BitTypeCondition bitCondition = (TracerTriggerCondition.BitTypeCondition)(intAlertType & 255);
@@ -475,19 +475,19 @@ namespace Prj_DataTracer.Model
                 byte[] bWord2 = BitConverter.GetBytes(word2);
 
                 // Create an array of bytes from unsigned integers.
-                if (dType == DeviceInfo.DeviceDataType.Word)
+                if (dType == DeviceInfo.DeviceDataType.Type_Word)
                 {
                     // Word keeps only the low 16 bits, read as signed. For example, 0x0000FFFF
                     // gives -1.
                     firstValue = BitConverter.ToInt16(bWord1,0);
                     secondValue = BitConverter.ToInt16(bWord2,0);
                 }
-                else if (dType == DeviceInfo.DeviceDataType.DWord)
+                else if (dType == DeviceInfo.DeviceDataType.Type_DWord)
                 {
                     firstValue = BitConverter.ToInt32(bWord1, 0);
                     secondValue = BitConverter.ToInt32(bWord2, 0);
                 }
-                else if (dType == DeviceInfo.DeviceDataType.Real)
+                else if (dType == DeviceInfo.DeviceDataType.Type_Real)
                 {
                     firstValue = BitConverter.ToSingle(bWord1, 0);
                     secondValue = BitConverter.ToSingle(bWord2, 0);
@@ -578,7 +578,7 @@ namespace Prj_DataTracer.Model
 
             // Bit records come packed in a single uint32, bit i for record i, so only the first 32
             // records can be unpacked.
-            if (type == DeviceInfo.DeviceDataType.Bit)
+            if (type == DeviceInfo.DeviceDataType.Type_Bit)
             {
                 bitRecords = new bool[recordCount];
                 uint value = comm.ReverseBytes(brResp.ReadUInt32());
@@ -596,8 +596,8 @@ namespace Prj_DataTracer.Model
                     }
                 }
             }
-            else if (type == DeviceInfo.DeviceDataType.Word ||
-                     type == DeviceInfo.DeviceDataType.DWord)
+            else if (type == DeviceInfo.DeviceDataType.Type_Word ||
+                     type == DeviceInfo.DeviceDataType.Type_DWord)
             {
                 wordRecords = new int[recordCount];
                 for (int i = 0; i < recordCount; i++)
@@ -607,7 +607,7 @@ namespace Prj_DataTracer.Model
                     wordRecords[i] = (int)(comm.ReverseBytes(brResp.ReadUInt32()));
                 }
             }
-            else if (type == DeviceInfo.DeviceDataType.Real)
+            else if (type == DeviceInfo.DeviceDataType.Type_Real)
             {
                 realRecords = new float[recordCount];
                 for (int i = 0; i < recordCount; i++)

@@ -236,7 +236,7 @@ namespace Prj_DataTracer.Model
             }
         }
 
-        private DeviceInfo.DeviceDataType cbCompCondWordCountSelectedValue = DeviceInfo.DeviceDataType.WordCount_1;
+        private DeviceInfo.DeviceDataType cbCompCondWordCountSelectedValue = DeviceInfo.DeviceDataType.Type_Word;
         public DeviceInfo.DeviceDataType CbCompCondWordCountSelectedValue
         {
             get { return cbCompCondWordCountSelectedValue; }

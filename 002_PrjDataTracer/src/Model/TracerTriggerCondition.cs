@@ -9,7 +9,7 @@ namespace Prj_DataTracer.Model
     /// </summary>
     public class TracerTriggerCondition
     {
-        private DeviceInfo.DeviceDataType highByte = DeviceInfo.DeviceDataType.BIT;
+        private DeviceInfo.DeviceDataType highByte = DeviceInfo.DeviceDataType.Type_Bit;
         public DeviceInfo.DeviceDataType HighByte { get { return highByte; } }
 
         private byte lowByte = (byte)BitTypeCondition.ON;
@@ -51,7 +51,7 @@ namespace Prj_DataTracer.Model
         /// </summary>
         public void SetBitTypeCondition(BitTypeCondition condition)
         {
-            highByte = DeviceInfo.DeviceDataType.BIT;
+            highByte = DeviceInfo.DeviceDataType.Type_Bit;
             lowByte = (byte)condition;
         }
 

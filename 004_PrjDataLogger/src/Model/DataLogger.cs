@@ -288,7 +288,7 @@ namespace Prj_DataLogger.Model
         public ScopeChannel AddDataDevice(DeviceInfo.DeviceDataType dataType, int sampleSrcNo, string symbolName, string deviceName, Color lineColor)
         {
             ScopeChannel.ScopeChannelType channelType 
-                = (dataType == DeviceInfo.DeviceDataType.BOOL) ? ScopeChannel.ScopeChannelType.BOOL : ScopeChannel.ScopeChannelType.WORD_DWORD_DWORD_FLOAT;
+                = (dataType == DeviceInfo.DeviceDataType.Type_Bit) ? ScopeChannel.ScopeChannelType.ScopeChannelBool : ScopeChannel.ScopeChannelType.ScopeChannelNumeric;
             string compositeSymbolName = GetCompositeSymbolName(sampleSrcNo, symbolName);
             
             ScopeChannel channel = mgr.AddOneChannel(channelType, compositeSymbolName, lineColor);
@@ -309,10 +309,10 @@ namespace Prj_DataLogger.Model
             if (deviceMap == null)
                 return;
             DeviceInfo.DeviceDataType[] types = new DeviceInfo.DeviceDataType[] { 
-            DeviceInfo.DeviceDataType.BOOL, 
-            DeviceInfo.DeviceDataType.WORD, 
-            DeviceInfo.DeviceDataType.DWORD, 
-            DeviceInfo.DeviceDataType.FLOAT};
+            DeviceInfo.DeviceDataType.Type_Bit, 
+            DeviceInfo.DeviceDataType.Type_Word, 
+            DeviceInfo.DeviceDataType.Type_DWord, 
+            DeviceInfo.DeviceDataType.Type_Real};
 
             OrderedDictionary newMap = new OrderedDictionary();
             short deviceIndex = 0;
@@ -587,7 +587,7 @@ namespace Prj_DataLogger.Model
                         // they are non-null.
                         continueFlag = samples > 0;
                         var ch = pair.Value.Channel;
-                        if (type == DeviceInfo.DeviceDataType.BOOL)
+                        if (type == DeviceInfo.DeviceDataType.Type_Bit)
                         {
                             if (bResolveList == null)
                                 throw new Exception("bR");
@@ -602,7 +602,7 @@ namespace Prj_DataLogger.Model
                                 counter++;
                             }
                         }
-                        else if (type == DeviceInfo.DeviceDataType.WORD || type == DeviceInfo.DeviceDataType.DWORD)
+                        else if (type == DeviceInfo.DeviceDataType.Type_Word || type == DeviceInfo.DeviceDataType.Type_DWord)
                         {
                             if (wdResolveList == null)
                                 throw new Exception("wR");
@@ -615,7 +615,7 @@ namespace Prj_DataLogger.Model
                                 counter++;
                             }
                         }
-                        else if (type == DeviceInfo.DeviceDataType.FLOAT)
+                        else if (type == DeviceInfo.DeviceDataType.Type_Real)
                         {
                             if (fResolveList == null)
                                 throw new Exception("rR");
@@ -1323,18 +1323,18 @@ namespace Prj_DataLogger.Model
         public DeviceInfo.DeviceDataType ChkSrcDataType(string dataType)
         {
             if (dataType.Equals("BOOL", StringComparison.OrdinalIgnoreCase))
-                return DeviceInfo.DeviceDataType.BOOL;
+                return DeviceInfo.DeviceDataType.Type_Bit;
             else if (dataType.Equals("WORD", StringComparison.OrdinalIgnoreCase) ||
                     dataType.Equals("INT", StringComparison.OrdinalIgnoreCase) ||
                     dataType.Equals("COUNTER", StringComparison.OrdinalIgnoreCase) ||
                     dataType.Equals("TIMER", StringComparison.OrdinalIgnoreCase))
-                return DeviceInfo.DeviceDataType.WORD;
+                return DeviceInfo.DeviceDataType.Type_Word;
             else if (dataType.Equals("DWORD", StringComparison.OrdinalIgnoreCase) ||
                     dataType.Equals("DINT", StringComparison.OrdinalIgnoreCase) ||
                     dataType.Equals("HCOUNTER", StringComparison.OrdinalIgnoreCase))
-                return DeviceInfo.DeviceDataType.DWORD;
+                return DeviceInfo.DeviceDataType.Type_DWord;
             else if (dataType.Equals("REAL", StringComparison.OrdinalIgnoreCase))
-                return DeviceInfo.DeviceDataType.FLOAT;
+                return DeviceInfo.DeviceDataType.Type_Real;
             else
                 throw new Exception("Not Recognized DataType");
         }

@@ -391,7 +391,7 @@ namespace Prj_DataLogger.Model
             remainRecordCount = comm.ReverseBytes(reader.ReadUInt16());
             UInt16 recordCount = comm.ReverseBytes(reader.ReadUInt16());
 
-            if (type == DeviceInfo.DeviceDataType.Bit)
+            if (type == DeviceInfo.DeviceDataType.Type_Bit)
             {
                 bitRecords = new bool[recordCount];
                 // Bit records arrive packed in one 32-bit word, bit i giving record i, so at most
@@ -404,7 +404,7 @@ namespace Prj_DataLogger.Model
                     bitRecords[i] = (allRecords & j) == j ? true : false;
                 }
             }
-            else if (type == DeviceInfo.DeviceDataType.SDWord || type == DeviceInfo.DeviceDataType.Word)
+            else if (type == DeviceInfo.DeviceDataType.Type_DWord || type == DeviceInfo.DeviceDataType.Type_Word)
             {
                 wordRecords = new Int32[recordCount];
                 for (int i = 0; i < recordCount; i++)
@@ -412,7 +412,7 @@ namespace Prj_DataLogger.Model
                     wordRecords[i] = (Int32)comm.ReverseBytes(reader.ReadUInt32());
                 }
             }
-            else if (type == DeviceInfo.DeviceDataType.Float)
+            else if (type == DeviceInfo.DeviceDataType.Type_Real)
             {
                 realRecords = new float[recordCount];
                 for (int i = 0; i < recordCount; i++)
