@@ -2,6 +2,7 @@
 # Builds every part of the solution (the net48 programs included) and runs the tests.
 # On Linux it first puts the WindowsDesktop shared framework beside the installed .NET runtime,
 # taken from NuGet, so that the test host can load the WPF-typed code (no window is ever shown).
+# Those assemblies are precompiled for Windows; DOTNET_ReadyToRun=0 makes the runtime use their IL.
 set -euo pipefail
 cd "$(dirname "$0")"
 ver=$(dotnet --list-runtimes | awk '$1 == "Microsoft.NETCore.App" { v = $2 } END { print v }')
@@ -16,4 +17,5 @@ if [ "$(uname)" = Linux ]; then
     cp -r "$pkg/runtimes/$rid/lib/net10.0/"* "$dest/"
   fi
 fi
-dotnet test ToolSet.sln --no-restore $props "$@"
+dotnet build ToolSet.sln --no-restore $props
+DOTNET_ReadyToRun=0 dotnet test ToolSet.sln --no-build $props "$@"

@@ -232,8 +232,9 @@ namespace OscilloscopeBase.Utilities
                     string devName = objValueCanDot.DeviceName.Trim().ToUpper();
 
                     // A prefix match whose remainder fails to parse falls through to the next
-                    // entry. This lets names sharing a prefix still resolve.
-                    if (device.StartsWith(devName))
+                    // entry. This lets names sharing a prefix still resolve. Entries without a dot
+                    // start are skipped.
+                    if (device.StartsWith(devName) && objValueCanDot.StartAddrWithDot != StartingAddrDevPairBase.NotDefinedAddress)
                     {
                         // find the index of the dot
                         int indexOfDot = device.IndexOf(Str_Dot);
