@@ -25,5 +25,15 @@ namespace OscilloscopeBase.Properties {
                 this["DefaultCulture"] = value;
             }
         }
+        
+        [global::System.Configuration.DefaultSettingValueAttribute("5100")]
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
+        public int ComMgrPort {
+            get {
+                return ((int)(this["ComMgrPort"]));
+            }
+        }
     }
 }
