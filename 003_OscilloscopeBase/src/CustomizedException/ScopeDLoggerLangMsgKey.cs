@@ -60,6 +60,14 @@ namespace OscilloscopeBase.CustomizedException
 		/// </summary>
 		Msg_0000_WriteMemoryCardFail,
 		Msg_0000_NoMemoryCard,
+		/// <summary>
+		/// Exception 0x8203: more devices than the logger takes. The text takes the limit as {0}.
+		/// </summary>
+		Msg_DownloadConf_DeviceCountOutRange,
+		/// <summary>
+		/// The project .ini/.ptg pair given at start could not be read.
+		/// </summary>
+		Msg_ReadConfigFileFailed,
 	}
 
 }

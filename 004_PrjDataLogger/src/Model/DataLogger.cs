@@ -190,7 +190,7 @@ namespace Prj_DataLogger.Model
         private delegate LoggerSamplingConfig GetSamplingConfigHandler();
         private event GetSamplingConfigHandler GetSamplingConfig;
 
-        private delegate void GetBtnIsPressedValuesHandler(ref bool onOffline, ref bool recordingMode, ref bool autoMode);
+        private delegate void GetBtnIsPressedValuesHandler(ref bool onOffline, ref bool autoMode, ref bool recordingMode);
         private event GetBtnIsPressedValuesHandler GetBtnIsPressedValues;
 
         private delegate void UpdateMeasurementValuesHandler();
@@ -419,7 +419,7 @@ namespace Prj_DataLogger.Model
                     DownloadDeviceAddr(bitDevices, wordDevices, realDevices);
                     DownloadSampleParam(config);
 
-                    ShowMessage(App.CulturesHelper.GetString(ScopeDLoggerLangMsgKey.DLogger_Msg_DownloadSuccess.ToString()));
+                    ShowMessage(App.CulturesHelper.GetString(ScopeDLoggerLangMsgKey.Msg_DownloadSampleParamsSuccessfully.ToString()));
                 }
                 catch (ScopeApException sae)
                 {
@@ -530,7 +530,7 @@ namespace Prj_DataLogger.Model
             // from the repeated reads below.
             if (loggerInfo.RecordCount <= 0)
             {
-                throw new ScopeApException(ScopeDLoggerLangMsgKey.DLogger_Msg_RecordCountIsZero);
+                throw new ScopeApException(ScopeDLoggerLangMsgKey.Msg_NoRecordedRecords);
             }
 
             DateTime timeOfFirstRecord = UploadFirstRecordTime();
@@ -539,9 +539,9 @@ namespace Prj_DataLogger.Model
             {
                 samplingConfig = GetSamplingConfig();
             }));
-            // SamplingPeriod is used in seconds. Sample k of a device is placed at the first
-            // record time plus k * period, so with a 0.5 s period the fifth sample (k = 4) lands 2
-            // s after the first.
+            // SamplingPeriod is in ms. Sample k of a device is placed at the first record time
+            // plus k * period, so with a 500 ms period the fifth sample (k = 4) lands 2 s after
+            // the first.
             double timePeriod = samplingConfig.SamplingPeriod;
             HorizontalDateTimeAxis dateTimeAxis = null;
             // The axis object is created on the dispatcher because it is a WPF element. It is used
@@ -597,7 +597,7 @@ namespace Prj_DataLogger.Model
                                 // counter++ runs.
                                 Application.Current.Dispatcher.Invoke(new Action(() =>
                                 {
-                                    ch.AddOneDot(dateTimeAxis.ConvertToDouble(timeOfFirstRecord.AddSeconds(counter * timePeriod)), b ? 1 : 0);
+                                    ch.AddOneDot(dateTimeAxis.ConvertToDouble(timeOfFirstRecord.AddMilliseconds(counter * timePeriod)), b ? 1 : 0);
                                 }));
                                 counter++;
                             }
@@ -610,7 +610,7 @@ namespace Prj_DataLogger.Model
                             {
                                 Application.Current.Dispatcher.Invoke(new Action(() =>
                                 {
-                                    ch.AddOneDot(dateTimeAxis.ConvertToDouble(timeOfFirstRecord.AddSeconds(counter * timePeriod)), w);
+                                    ch.AddOneDot(dateTimeAxis.ConvertToDouble(timeOfFirstRecord.AddMilliseconds(counter * timePeriod)), w);
                                 }));
                                 counter++;
                             }
@@ -624,7 +624,7 @@ namespace Prj_DataLogger.Model
                             {
                                 Application.Current.Dispatcher.Invoke(new Action(() =>
                                 {
-                                    ch.AddOneDot(dateTimeAxis.ConvertToDouble(timeOfFirstRecord.AddSeconds(counter * timePeriod)), r);
+                                    ch.AddOneDot(dateTimeAxis.ConvertToDouble(timeOfFirstRecord.AddMilliseconds(counter * timePeriod)), r);
                                 }));
                                 counter++;
                             }
@@ -646,7 +646,7 @@ namespace Prj_DataLogger.Model
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
                     // Invoke is synchronous, so the loop variable i is read before it increments.
-                    parentChannel.AddOneDot(dateTimeAxis.ConvertToDouble(timeOfFirstRecord.AddSeconds(i * timePeriod)), 0);
+                    parentChannel.AddOneDot(dateTimeAxis.ConvertToDouble(timeOfFirstRecord.AddMilliseconds(i * timePeriod)), 0);
                 }));
         }
 
@@ -845,7 +845,7 @@ namespace Prj_DataLogger.Model
                         DataLoggerProtocol.LoggerInfo loggerInfo = GetMachineState();
                         if (loggerInfo.RecordCount <= 0)
                         {
-                            throw new ScopeApException(ScopeDLoggerLangMsgKey.DLogger_Msg_RecordCountIsZero);
+                            throw new ScopeApException(ScopeDLoggerLangMsgKey.Msg_NoRecordedRecords);
                         }
                         SwitchStateTo(DataLoggerProtocol.LoggerActionOrState.ActSt_WriteToMemoryCard);
                         ToDo = LoggerToDo.LoggerToDo_WriteToMemoryCard;
@@ -862,11 +862,11 @@ namespace Prj_DataLogger.Model
                             (wordDevices != null && wordDevices.Length != 0) ||
                             (realDevices != null && realDevices.Length != 0)) && config != null;
                         if (!success)
-                            ShowMessage(App.CulturesHelper.GetString(ScopeDLoggerLangMsgKey.DLogger_Msg_UploadFailed.ToString()));
+                            ShowMessage(App.CulturesHelper.GetString(ScopeDLoggerLangMsgKey.Msg_PLCNotConfigureSampleParams.ToString()));
                         else
                         {
                             UpdateSampleParamPage(bitDevices, wordDevices, realDevices, config, false);
-                            ShowMessage(App.CulturesHelper.GetString(ScopeDLoggerLangMsgKey.DLogger_Msg_UploadSuccess.ToString()));
+                            ShowMessage(App.CulturesHelper.GetString(ScopeDLoggerLangMsgKey.Msg_UploadSampleParamsSuccessfully.ToString()));
                         }
                         // The state returns to Stop whether or not the upload succeeded.
                         ToDo = LoggerToDo.LoggerToDo_Stop;
@@ -876,7 +876,7 @@ namespace Prj_DataLogger.Model
                         ToDo = LoggerToDo.LoggerToDo_Stop;
                         break;
                     case LoggerToDo.LoggerToDo_RecordingMode:
-                        SetProcessStatusPanelVisibility(true, App.CulturesHelper.GetString(ScopeDLoggerLangMsgKey.DLogger_Msg_WaitingForRecords.ToString()));
+                        SetProcessStatusPanelVisibility(true, App.CulturesHelper.GetString(ScopeDLoggerLangMsgKey.Msg_RecordingData.ToString()));
                         // The PLC is polled about once a second. When it reports Stop, the
                         // recording has finished and the user is asked whether to upload the
                         // records.
@@ -889,13 +889,13 @@ namespace Prj_DataLogger.Model
                                 Application.Current.Dispatcher.Invoke(new Action(() =>
                                 {
                                     MessageBoxResult mbr = MessageBox.Show(App.Current.MainWindow, App.CulturesHelper.GetString(
-                                        ScopeDLoggerLangMsgKey.DLogger_Msg_AskToUploadRecords.ToString()),
-                                        App.CulturesHelper.GetString(ScopeDLoggerLangMsgKey.DLogger_Msg_Title.ToString()),
+                                        ScopeDLoggerLangMsgKey.Msg_ConfirmIfUploadRecordsWhenRecordingFinished.ToString()),
+                                        App.CulturesHelper.GetString(ScopeDLoggerLangMsgKey.Msg_Confirmation.ToString()),
                                         MessageBoxButton.OKCancel);
                                     if (mbr == MessageBoxResult.OK)
                                     {
                                         ToDo = LoggerToDo.LoggerToDo_SwitchToUploadRecords;
-                                        SetProcessStatusPanelVisibility(true, App.CulturesHelper.GetString(ScopeDLoggerLangMsgKey.DLogger_Msg_Uploading.ToString()));
+                                        SetProcessStatusPanelVisibility(true, App.CulturesHelper.GetString(ScopeDLoggerLangMsgKey.Msg_UploadingRecordData.ToString()));
                                     }
                                     else
                                         ToDo = LoggerToDo.LoggerToDo_Stop;
@@ -919,8 +919,8 @@ namespace Prj_DataLogger.Model
                             if (recordingMode)
                             {
                                 MessageBoxResult mbr = MessageBox.Show(App.Current.MainWindow, App.CulturesHelper.GetString(
-                                    ScopeDLoggerLangMsgKey.DLogger_Msg_PlcIsInRecordingMode.ToString()),
-                                    App.CulturesHelper.GetString(ScopeDLoggerLangMsgKey.DLogger_Msg_Title.ToString()),
+                                    ScopeDLoggerLangMsgKey.Msg_ConfirmContinueRecordDataAfterUploadRecords.ToString()),
+                                    App.CulturesHelper.GetString(ScopeDLoggerLangMsgKey.Msg_Confirmation.ToString()),
                                     MessageBoxButton.OKCancel);
                                 if (mbr == MessageBoxResult.OK)
                                 {
@@ -940,9 +940,9 @@ namespace Prj_DataLogger.Model
                         {
                             SamplingConfig = GetSamplingConfig();
                         }));
-                        // The PLC is polled once per sampling period in seconds. The period is
+                        // The PLC is polled once per sampling period (ms). The period is
                         // re-read from the UI on every tick, so edits take effect at once.
-                        if (DateTime.Now.Subtract(LastAutoModeTime).TotalSeconds > SamplingConfig.SamplingPeriod)
+                        if (DateTime.Now.Subtract(LastAutoModeTime).TotalMilliseconds > SamplingConfig.SamplingPeriod)
                         {
                             LastAutoModeTime = DateTime.Now;
                             UploadDeviceValueForAutoMode();
@@ -969,8 +969,8 @@ namespace Prj_DataLogger.Model
                                 if (isRecordingMode)
                                 {
                                     MessageBoxResult result = MessageBox.Show(App.Current.MainWindow, App.CulturesHelper.GetString(
-                                        ScopeDLoggerLangMsgKey.DLogger_Msg_PlcIsInAutoMode.ToString()),
-                                        App.CulturesHelper.GetString(ScopeDLoggerLangMsgKey.DLogger_Msg_Title.ToString()),
+                                        ScopeDLoggerLangMsgKey.Msg_ConfirmContinueRecordDataAfterWriteDeviceDataToMemoryCard.ToString()),
+                                        App.CulturesHelper.GetString(ScopeDLoggerLangMsgKey.Msg_Confirmation.ToString()),
                                         MessageBoxButton.OKCancel);
                                     if (result == MessageBoxResult.OK)
                                     {
@@ -980,7 +980,7 @@ namespace Prj_DataLogger.Model
                                 }
                                 ToDo = LoggerToDo.LoggerToDo_Stop;
                                 ShowMessage(App.CulturesHelper.GetString(
-                                    ScopeDLoggerLangMsgKey.DLogger_Msg_WriteSuccess.ToString()));
+                                    ScopeDLoggerLangMsgKey.Msg_WriteDeviceDataToMemoryCardSuccessfully.ToString()));
                                 SetProcessStatusPanelVisibility(false);
                             }
                             
@@ -1050,8 +1050,8 @@ namespace Prj_DataLogger.Model
                 if (!success)
                 {
                     MessageBoxResult result = MessageBox.Show(App.Current.MainWindow, App.CulturesHelper.GetString(
-                        ScopeDLoggerLangMsgKey.DLogger_Msg_StopAndNoParam.ToString()),
-                        App.CulturesHelper.GetString(ScopeDLoggerLangMsgKey.DLogger_Msg_Title.ToString()),
+                        ScopeDLoggerLangMsgKey.Msg_ConfirmDownloadConfigForPLCNotConfigured.ToString()),
+                        App.CulturesHelper.GetString(ScopeDLoggerLangMsgKey.Msg_Confirmation.ToString()),
                         MessageBoxButton.OKCancel);
                     if (result == MessageBoxResult.OK)
                     {
@@ -1096,8 +1096,8 @@ namespace Prj_DataLogger.Model
                     if (sampleParams.CompareTo(new SampleParams(bitDeviceArr, wordDeviceArr, realDeviceArr, outConfig)) != 0)
                     {
                         MessageBoxResult result = MessageBox.Show(App.Current.MainWindow, App.CulturesHelper.GetString(
-                            ScopeDLoggerLangMsgKey.DLogger_Msg_ParameterNotSync.ToString()),
-                            App.CulturesHelper.GetString(ScopeDLoggerLangMsgKey.DLogger_Msg_Title.ToString()),
+                            ScopeDLoggerLangMsgKey.Msg_ConfirmUploadPLCConfigForDifferentConfigs.ToString()),
+                            App.CulturesHelper.GetString(ScopeDLoggerLangMsgKey.Msg_Confirmation.ToString()),
                             MessageBoxButton.OKCancel);
                         if (result == MessageBoxResult.OK)
                         {
@@ -1158,8 +1158,8 @@ namespace Prj_DataLogger.Model
                 if (!success)
                 {
                     MessageBoxResult result = MessageBox.Show(App.Current.MainWindow, App.CulturesHelper.GetString(
-                        ScopeDLoggerLangMsgKey.DLogger_Msg_StopAndNoParam.ToString()),
-                        App.CulturesHelper.GetString(ScopeDLoggerLangMsgKey.DLogger_Msg_Title.ToString()),
+                        ScopeDLoggerLangMsgKey.Msg_ConfirmDownloadConfigForPLCNotConfigured.ToString()),
+                        App.CulturesHelper.GetString(ScopeDLoggerLangMsgKey.Msg_Confirmation.ToString()),
                         MessageBoxButton.OKCancel);
                     if (result == MessageBoxResult.OK)
                     {
@@ -1202,8 +1202,8 @@ namespace Prj_DataLogger.Model
                 if (sampleParams.CompareTo(new SampleParams(bitDeviceArr, wordDeviceArr, realDeviceArr, outConfig)) != 0)
                 {
                     MessageBoxResult result = MessageBox.Show(App.Current.MainWindow, App.CulturesHelper.GetString(
-                        ScopeDLoggerLangMsgKey.DLogger_Msg_ParameterNotSync.ToString()),
-                        App.CulturesHelper.GetString(ScopeDLoggerLangMsgKey.DLogger_Msg_Title.ToString()),
+                        ScopeDLoggerLangMsgKey.Msg_ConfirmUploadPLCConfigForDifferentConfigs.ToString()),
+                        App.CulturesHelper.GetString(ScopeDLoggerLangMsgKey.Msg_Confirmation.ToString()),
                         MessageBoxButton.OKCancel);
                     if (result == MessageBoxResult.OK)
                     {
@@ -1299,7 +1299,7 @@ namespace Prj_DataLogger.Model
             }
             catch (Exception e)
             {
-                throw new ScopeApException(ScopeDLoggerLangMsgKey.DLogger_Msg_ReadConfigFile);
+                throw new ScopeApException(ScopeDLoggerLangMsgKey.Msg_ReadConfigFileFailed);
             }
         }
 

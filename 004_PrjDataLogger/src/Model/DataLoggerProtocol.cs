@@ -556,7 +556,7 @@ namespace Prj_DataLogger.Model
         {
             // The check code is taken as failed when its top bit is set.
             if (connChkCode >= 0x8000)
-                throw new ScopeApException(ScopeDLoggerLangMsgKey.ScopeDLogger_CommErr_LibraryNotReady);
+                throw new ScopeApException(ScopeDLoggerLangMsgKey.Msg_Connection_Error);
 
             // An exception response carries the function code with 0x8000 added and the exception
             // code in the action field. Only codes above 0xC200 are treated this way, so 0x42A1 +
@@ -566,47 +566,47 @@ namespace Prj_DataLogger.Model
                 UInt16 re = (UInt16)(functionCode - (UInt16)0x8000);
                 if (re != 0x42A1) throw new ScopeApException("Not Recognized function code = {0}", string.Format("{0:X}", re));
 
-                CulturesHelper ch = new CulturesHelper(new Language());
+                CulturesHelper ch = new CulturesHelper(new Prj_DataLogger.Properties.Language());
                 string err = "";
                 switch (actTypeOrExceptionCode)
                 {
                     case ExcpCode_DownloadConf_IllegalRegister:
-                        err = ch.GetString(ScopeDLoggerLangMsgKey._0x7201.ToString());
+                        err = ch.GetString(ScopeDLoggerLangMsgKey.Msg_DownloadConf_IllegalRegister.ToString());
                         break;
                     case ExcpCode_DownloadConf_IncorrectByteLength:
-                        err = ch.GetString(ScopeDLoggerLangMsgKey._0x7405.ToString());
+                        err = ch.GetString(ScopeDLoggerLangMsgKey.Msg_DownloadConf_IncorrectByteLength.ToString());
                         break;
                     case ExcpCode_DownloadConf_DeviceCountOutRange:
-                        err = ch.GetString(ScopeDLoggerLangMsgKey._0x8203.ToString());
+                        err = ch.GetString(ScopeDLoggerLangMsgKey.Msg_DownloadConf_DeviceCountOutRange.ToString());
                         // The device-count message is filled in with the fixed limit 20.
                         err = string.Format(err, 20);
                         break;
                     case ExcpCode_DownloadConf_LoggerIsRunning:
-                        err = ch.GetString(ScopeDLoggerLangMsgKey._0x8A02.ToString());
+                        err = ch.GetString(ScopeDLoggerLangMsgKey.Msg_DownloadConf_LoggerIsRunning.ToString());
                         break;
                     case ExcpCode_DownloadConf_SamplePeriodOutRange:
-                        err = ch.GetString(ScopeDLoggerLangMsgKey._0x8A03.ToString());
+                        err = ch.GetString(ScopeDLoggerLangMsgKey.Msg_DownloadConf_SamplePeriodOutRange.ToString());
                         break;
                     case ExcpCode_DownloadConf_SamplePointOutRange:
-                        err = ch.GetString(ScopeDLoggerLangMsgKey._0x8A04.ToString());
+                        err = ch.GetString(ScopeDLoggerLangMsgKey.Msg_DownloadConf_SamplePointOutRange.ToString());
                         break;
                     case ExcpCode_DownloadConf_RingBufferOutRange:
-                        err = ch.GetString(ScopeDLoggerLangMsgKey._0x8A05.ToString());
+                        err = ch.GetString(ScopeDLoggerLangMsgKey.Msg_DownloadConf_RingBufferOutRange.ToString());
                         break;
                     case ExcpCode_UploadConf_NoDeviceOrSampleParamsDefined:
-                        err = ch.GetString(ScopeDLoggerLangMsgKey._0x8A01.ToString());
+                        err = ch.GetString(ScopeDLoggerLangMsgKey.Msg_UploadConf_NoDeviceOrSampleParamsDefined.ToString());
                         break;
                     case ExcpCode_UploadRecord_SpecificRegiserOutRange:
-                        err = ch.GetString(ScopeDLoggerLangMsgKey._0x8A06.ToString());
+                        err = ch.GetString(ScopeDLoggerLangMsgKey.Msg_UploadRecord_SpecificRegiserOutRange.ToString());
                         break;
                     case ExcpCode_Common_InvalidDataTypeOrActType:
-                        err = ch.GetString(ScopeDLoggerLangMsgKey._0x8209.ToString());
+                        err = ch.GetString(ScopeDLoggerLangMsgKey.Msg_Common_InvalidDataTypeOrActType.ToString());
                         break;
                     case ExcpCode_0000_WriteMemoryCardFail:
-                        err = ch.GetString(ScopeDLoggerLangMsgKey._0x8602.ToString());
+                        err = ch.GetString(ScopeDLoggerLangMsgKey.Msg_0000_WriteMemoryCardFail.ToString());
                         break;
                     case ExcpCode_0000_NoMemoryCard:
-                        err = ch.GetString(ScopeDLoggerLangMsgKey._0x8611.ToString());
+                        err = ch.GetString(ScopeDLoggerLangMsgKey.Msg_0000_NoMemoryCard.ToString());
                         break;
                     default:
                         err = "Unknown error code: " + string.Format("{0:X}", actTypeOrExceptionCode);

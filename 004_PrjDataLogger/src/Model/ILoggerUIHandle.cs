@@ -46,10 +46,10 @@ namespace Prj_DataLogger.Model
         /// <summary>
         /// Get button sttus from UI. 
         /// || onOffline : online/offline.
-        /// || recordingMode : Recording mode or Real-time refresh.
         /// || AutoMode : oneshot or autonomous in refresh.
+        /// || recordingMode : Recording mode or Real-time refresh.
         /// </summary>
-        void GetBtnIsPressedValues(ref bool onOffline, ref bool recordingMode, ref bool autoMode);
+        void GetBtnIsPressedValues(ref bool onOffline, ref bool autoMode, ref bool recordingMode);
 
         /// <summary>
         /// Update measurement data in UI.

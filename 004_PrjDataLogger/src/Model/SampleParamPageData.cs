@@ -1,9 +1,6 @@
 using OscilloscopeBase.Model.DataClass;
 using OscilloscopeBase.CustomizedException;
 using System.Collections.ObjectModel;
-using OscilloscopeManager=OscilloscopeBase.Model.OscilloscopeManager;
-using OscilloscopeBase.Model.ConfigContainer;
-using OscilloscopeBase.CustomizedUI;
 using OscilloscopeBase.General;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;

@@ -511,6 +511,17 @@ namespace Prj_DataLogger.Properties
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to Device count is out of range! Max number is {0}..
+        /// </summary>
+        public static string Msg_DownloadConf_DeviceCountOutRange
+        {
+            get
+            {
+                return ResourceManager.GetString("Msg_DownloadConf_DeviceCountOutRange", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to Illegal register has been found!.
         /// </summary>
         public static string Msg_DownloadConf_IllegalRegister
@@ -727,6 +738,17 @@ namespace Prj_DataLogger.Properties
             get
             {
                 return ResourceManager.GetString("Msg_PLCNotConfigureSampleParams", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Cannot read the project configuration file!.
+        /// </summary>
+        public static string Msg_ReadConfigFileFailed
+        {
+            get
+            {
+                return ResourceManager.GetString("Msg_ReadConfigFileFailed", resourceCulture);
             }
         }
 
