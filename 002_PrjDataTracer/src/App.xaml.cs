@@ -41,8 +41,17 @@ namespace Prj_DataTracer
             try
             {
                 // get resource object from App.xaml as exact type, to get ObjectInstance
-                CulturesHelper = ((Current as App).Resources["LanguageProvider"] as System.Windows.Data.ObjectDataProvider)
-                                                                                .ObjectInstance as CulturesHelper;
+                System.Windows.Data.ObjectDataProvider provider = (Current as App).Resources["LanguageProvider"] as System.Windows.Data.ObjectDataProvider;
+
+                // CulturesHelper has no parameterless constructor, and Language's constructor is
+                // internal, so the provider gets its constructor parameters here and creates it once.
+                using (provider.DeferRefresh())
+                {
+                    provider.ConstructorParameters.Add(this);
+                    provider.ConstructorParameters.Add(new Prj_DataTracer.Properties.Language());
+                    provider.ConstructorParameters.Add("LanguageProvider");
+                }
+                CulturesHelper = provider.ObjectInstance as CulturesHelper;
 
 
 

@@ -302,8 +302,8 @@ namespace Prj_DataTracer.Model
         public DataTracer(ChartPlotter plotter)
         {
             plotter.Legend.Visibility = Visibility.Hidden;
-            this.mgr = new OscilloscopeBase.Model.ScopeChannelMgr(plotter, OscilloscopeBase.Model.AvailableHorizAxis.UnixTimespan);
-            this.mgr.UsingHorizAxis = OscilloscopeBase.Model.AvailableHorizAxis.UnixTimespan;
+            this.mgr = new OscilloscopeBase.Model.ScopeChannelMgr(plotter, OscilloscopeBase.Model.AvailableHorizAxis.IntegerAxis);
+            this.mgr.UsingHorizAxis = OscilloscopeBase.Model.AvailableHorizAxis.IntegerAxis;
             this.deviceMap = new OrderedDictionary();
 
             // A 1 ms one-shot timer. AutoReset is false, so each tick re-enables the timer at its
@@ -542,8 +542,8 @@ namespace Prj_DataTracer.Model
                 // comparing.
                 ScopeDTracerLangMsgKey langKey = (ScopeDTracerLangMsgKey)apex.LangMsgKey;
 
-                if (langKey != ScopeDTracerLangMsgKey.CFG_INVALID_SAMPLE_PERIOD
-                    && langKey != ScopeDTracerLangMsgKey.CFG_INVALID_POST_PERIOD)
+                if (langKey != ScopeDTracerLangMsgKey.Msg_SamplePeriodCannotExceedMax
+                    && langKey != ScopeDTracerLangMsgKey.Msg_TriggConf_TriggPosOutRange)
                     throw apex;
             }
 
@@ -1146,7 +1146,15 @@ namespace Prj_DataTracer.Model
 
                     if (state == DataTracerProtocol.TracerActionOrState.ActSt_TriggerModeRun || state == DataTracerProtocol.TracerActionOrState.St_IsTriggered)
                     {
-                        OneShotTriggerUIBehavior.Invoke();
+                        Boolean onOffline = false, autoMode = false, oneTrigMode = false, contTrigMode = false;
+
+                        GetBtnIsPressedValues.Invoke(ref onOffline, ref autoMode, ref oneTrigMode, ref contTrigMode);
+
+                        // As for auto mode below: press the button on this tick, follow the mode on the next.
+                        if (!oneTrigMode)
+                            OneShotTriggerUIBehavior.Invoke();
+                        else
+                            ToDo = TracerToDo.TracerToDo_TriggerMode;
                     }
                     else if (state == DataTracerProtocol.TracerActionOrState.ActSt_AutoModeRun)
                     {
@@ -1190,7 +1198,14 @@ namespace Prj_DataTracer.Model
                     MessageBoxButton.OKCancel);
 
                 if (msgBoxRet == MessageBoxResult.OK)
+                {
                     DownloadAllConfig();
+
+                    // Compare below with what the controller holds now, not with the empty lists
+                    // read before the download.
+                    UploadDeviceAddr(ref bitDevices1, ref wordDevices1, ref realDevices1);
+                    sampleConfig2 = UploadSampleParam();
+                }
                 else
                 {
                     ToDo = TracerToDo.TracerToDo_Stop;

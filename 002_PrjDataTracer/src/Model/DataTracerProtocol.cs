@@ -818,7 +818,7 @@ namespace Prj_DataTracer.Model
             // most significant bit of Connection Check Code in the send message is set to 1.
             //-> Slave makes this response if it receives an error from inverter.
             if (connChkCode >= 0x8000)
-                throw new ScopeApException(ScopeDTracerLangMsgKey.DTracerTxtLog_DescriptionNull);
+                throw new ScopeApException(ScopeDTracerLangMsgKey.Msg_Connection_Error);
 
             // Exception replies are detected by the function code being greater than 0xC200, so
             // 0xC2A1 counts as one. The error branch checks that the code minus 0x8000 equals
@@ -847,46 +847,46 @@ namespace Prj_DataTracer.Model
                 switch (actTypeOrExceptionCode)
                 {
                     case ExcpCode_DownloadConf_IllegalRegister:
-                        exceptionMessage = cls.GetString(ScopeDTracerLangMsgKey.DTracer_DoesNotExistRegisterEntered.ToString());
+                        exceptionMessage = cls.GetString(ScopeDTracerLangMsgKey.Msg_DownloadConf_IllegalRegister.ToString());
 
                         // Register is not exist.
                         break;
                     case ExcpCode_DownloadConf_IncorrectByteLength:
                         // Request Byte length is incorrect.
-                        exceptionMessage = cls.GetString(ScopeDTracerLangMsgKey.DTracer_ByteCountIsNotMatched.ToString());
+                        exceptionMessage = cls.GetString(ScopeDTracerLangMsgKey.Msg_DownloadConf_IncorrectByteLength.ToString());
                         break;
                     case ExcpCode_DownloadConf_DeviceCountOutRange:
-                        exceptionMessage = cls.GetString(ScopeDTracerLangMsgKey.DTracer_RegisterCountsCannotExcceed.ToString());
+                        exceptionMessage = cls.GetString(ScopeDTracerLangMsgKey.Msg_MaxMonitorDeviceNum.ToString());
                         // The message template is filled with a limit of 20 registers.
                         exceptionMessage = string.Format(exceptionMessage,
                                                         20);
                         break;
                     case ExcpCode_DownloadConf_LoggerIsRunning:
-                        exceptionMessage = cls.GetString(ScopeDTracerLangMsgKey.DTracer_PleaseStopTheLogger.ToString());
+                        exceptionMessage = cls.GetString(ScopeDTracerLangMsgKey.Msg_DownloadConf_LoggerIsRunning.ToString());
                         break;
                     case ExcpCode_DownloadConf_SamplePeriodOutRange:
-                        exceptionMessage = cls.GetString(ScopeDTracerLangMsgKey.DTracer_TargetPeriodOutOfRange.ToString());
+                        exceptionMessage = cls.GetString(ScopeDTracerLangMsgKey.Msg_DownloadConf_SamplePeriodOutRange.ToString());
                         break;
                     case ExcpCode_TriggConf_TriggPosOutRange:
-                        exceptionMessage = cls.GetString(ScopeDTracerLangMsgKey.DTracer_TriggerPositionOutOfRange.ToString());
+                        exceptionMessage = cls.GetString(ScopeDTracerLangMsgKey.Msg_TriggConf_TriggPosOutRange.ToString());
                         break;
                     case ExcpCode_TriggConf_TriggTypeOutRange:
-                        exceptionMessage = cls.GetString(ScopeDTracerLangMsgKey.DTracer_TriggerTypeOutOfRange.ToString());
+                        exceptionMessage = cls.GetString(ScopeDTracerLangMsgKey.Msg_TriggConf_TriggTypeOutRange.ToString());
                         break;
                     case ExcpCode_UploadConf_NoDeviceOrSampleParamsDefined:
-                        exceptionMessage = cls.GetString(ScopeDTracerLangMsgKey.DTracer_NoDeviceOrSampleParamsDefined.ToString());
+                        exceptionMessage = cls.GetString(ScopeDTracerLangMsgKey.Msg_UploadConf_NoDeviceOrSampleParamsDefined.ToString());
                         break;
                     case ExcpCode_UploadRecord_SpecificRegiserOutRange:
-                        exceptionMessage = cls.GetString(ScopeDTracerLangMsgKey.DTracer_SpecifiedRegisterOutOfRange.ToString());
+                        exceptionMessage = cls.GetString(ScopeDTracerLangMsgKey.Msg_UploadRecord_SpecificRegiserOutRange.ToString());
                         break;
                     case ExcpCode_Common_InvalidDataTypeOrActType:
-                        exceptionMessage = cls.GetString(ScopeDTracerLangMsgKey.DTracer_InvalidDataType.ToString());
+                        exceptionMessage = cls.GetString(ScopeDTracerLangMsgKey.Msg_Common_InvalidDataTypeOrActType.ToString());
                         break;
                     case ExcpCode_TriggConf_TriggModeOutRange:
-                        exceptionMessage = cls.GetString(ScopeDTracerLangMsgKey.DTracer_InvalidTriggModeConfiguration.ToString());
+                        exceptionMessage = cls.GetString(ScopeDTracerLangMsgKey.Msg_TriggConf_TriggModeOutRange.ToString());
                         break;
                     case ExcpCode_TriggConf_InvalidTriggValue:
-                        exceptionMessage = cls.GetString(ScopeDTracerLangMsgKey.DTracer_InvalidTriggValue.ToString());
+                        exceptionMessage = cls.GetString(ScopeDTracerLangMsgKey.Msg_TriggConf_InvalidTriggValue.ToString());
                         break;
                     // Unlisted codes fall back to an English message with the code in hexadecimal.
                     default:

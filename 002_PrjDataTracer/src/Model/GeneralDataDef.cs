@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Prj_DataTracer.Model;
 using OscilloscopeBase.General;
-using OscilloscopeBase.Models;
 using OscilloscopeBase.Communication;
 using System.Windows.Controls.Primitives;
 using OscilloscopeBase.CustomizedException;
@@ -10,8 +9,6 @@ using OscilloscopeBase.Utilities;
 using Microsoft.Win32;
 using OscilloscopeBase;
 using System.Diagnostics.CodeAnalysis;
-using OscilloscopeBase.ViewModels;
-using Prj_DataTracer.ViewModels;
 using System.Windows.Resources;
 
 namespace Prj_DataTracer.Model

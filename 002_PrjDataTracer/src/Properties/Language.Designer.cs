@@ -688,5 +688,71 @@ namespace Prj_DataTracer.Properties {
                 return ResourceManager.GetString("ToolTip_Write_Records_to_Memory_Card", resourceCulture);
             }
         }
+        
+        public static string Msg_DownloadConf_IllegalRegister {
+            get {
+                return ResourceManager.GetString("Msg_DownloadConf_IllegalRegister", resourceCulture);
+            }
+        }
+        
+        public static string Msg_DownloadConf_IncorrectByteLength {
+            get {
+                return ResourceManager.GetString("Msg_DownloadConf_IncorrectByteLength", resourceCulture);
+            }
+        }
+        
+        public static string Msg_DownloadConf_LoggerIsRunning {
+            get {
+                return ResourceManager.GetString("Msg_DownloadConf_LoggerIsRunning", resourceCulture);
+            }
+        }
+        
+        public static string Msg_DownloadConf_SamplePeriodOutRange {
+            get {
+                return ResourceManager.GetString("Msg_DownloadConf_SamplePeriodOutRange", resourceCulture);
+            }
+        }
+        
+        public static string Msg_TriggConf_TriggPosOutRange {
+            get {
+                return ResourceManager.GetString("Msg_TriggConf_TriggPosOutRange", resourceCulture);
+            }
+        }
+        
+        public static string Msg_TriggConf_TriggTypeOutRange {
+            get {
+                return ResourceManager.GetString("Msg_TriggConf_TriggTypeOutRange", resourceCulture);
+            }
+        }
+        
+        public static string Msg_UploadRecord_SpecificRegiserOutRange {
+            get {
+                return ResourceManager.GetString("Msg_UploadRecord_SpecificRegiserOutRange", resourceCulture);
+            }
+        }
+        
+        public static string Msg_Common_InvalidDataTypeOrActType {
+            get {
+                return ResourceManager.GetString("Msg_Common_InvalidDataTypeOrActType", resourceCulture);
+            }
+        }
+        
+        public static string Msg_TriggConf_TriggModeOutRange {
+            get {
+                return ResourceManager.GetString("Msg_TriggConf_TriggModeOutRange", resourceCulture);
+            }
+        }
+        
+        public static string Msg_TriggConf_InvalidTriggValue {
+            get {
+                return ResourceManager.GetString("Msg_TriggConf_InvalidTriggValue", resourceCulture);
+            }
+        }
+        
+        public static string CFG_DATATRACER_CONFIG_FILE_INVALID {
+            get {
+                return ResourceManager.GetString("CFG_DATATRACER_CONFIG_FILE_INVALID", resourceCulture);
+            }
+        }
     }
 }

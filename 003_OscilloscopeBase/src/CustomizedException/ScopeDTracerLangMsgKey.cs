@@ -63,6 +63,10 @@ namespace OscilloscopeBase.CustomizedException
 		/// A trigger device must be one of the configured sampling sources.
 		/// </summary>
 		Msg_TriggDeviceMustComeFromSampleSource,
+		/// <summary>
+		/// The project's .ini/.ptg pair given at start could not be read.
+		/// </summary>
+		CFG_DATATRACER_CONFIG_FILE_INVALID,
 	}
 
 }
