@@ -441,9 +441,12 @@ namespace Prj_DataTracer
             if (wnd.ShowDialog() == true)
             {
                 int index = SampleParamPageData.DgSampleSrc.IndexOf(row);
+                // Removing the row clears the trigger-device combo's selection, which writes back null.
+                String trigDevice = SampleParamPageData.TriggerSymbolDevice;
 
                 RemoveSampleSrc(row);
                 AddSampleSrc(wnd.SymbolName, wnd.DeviceName, wnd.DataType, row.SampleSrcNo, index);
+                SampleParamPageData.TriggerSymbolDevice = trigDevice;
                 this.tracer.CalcDeviceIndex();
             }
         }

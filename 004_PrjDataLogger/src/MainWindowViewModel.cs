@@ -299,6 +299,10 @@ namespace Prj_DataLogger
         public void RecordingModeUIBehavior()
         {
             IsRecording = !IsRecording;
+            // Recording shows the status panel on every tick; nothing else hides it when the
+            // button is released, by the user or by DataLogger (e.g. Cancel on its upload question).
+            if (!IsRecording)
+                SetProcessStatusPanelVisibility(false);
         }
 
         public void AutoModeUIBehavior()
@@ -347,11 +351,7 @@ namespace Prj_DataLogger
             if (IsRecording)
                 dataLogger.ToDo = DataLogger.LoggerToDo.LoggerToDo_SwitchToRecordingMode;
             else
-            {
-                // Recording shows the status panel on every tick; nothing else hides it on a stop.
-                SetProcessStatusPanelVisibility(false);
                 dataLogger.ToDo = DataLogger.LoggerToDo.LoggerToDo_SwitchToStop;
-            }
         }
 
         private void RealTimeMonitorProcess(object obj)
