@@ -12,18 +12,24 @@ namespace Tests
     /// </summary>
     public class OscilloscopeBaseTests
     {
+        /// <summary>
+        /// Both converters hold the same AS300 address map.
+        /// </summary>
         [Theory]
         [InlineData("X3.4", 0x6034u, true)]
         [InlineData("SM3", 0x4003u, true)]
         [InlineData("D100", 100u, false)]
         [InlineData("HC3", 0xFC03u, false)]
         [InlineData("U7", 0x80000007u, false)]
-        public void DeviceAddressConverter_ConvertsBothWays(string device, uint addr, bool isBit)
+        public void AddressConverters_ConvertBothWays(string device, uint addr, bool isBit)
         {
             DeviceAddressConverter converter = new DeviceAddressConverter();
+            AS300DevAddrConverter as300 = new AS300DevAddrConverter();
 
             Assert.Equal(addr, converter.DeviceToAddress(device));
             Assert.Equal(device, isBit ? converter.AddressToBitDevice(addr) : converter.AddressToWordDevice(addr));
+            Assert.Equal(addr, as300.DeviceToAddress(device));
+            Assert.Equal(device, isBit ? as300.AddressToBoolDevice(addr) : as300.AddressToValueDevice(addr));
         }
 
         [Theory]
@@ -34,20 +40,6 @@ namespace Tests
         public void DeviceAddressConverter_RejectsIllegalNames(string device)
         {
             Assert.False(new DeviceAddressConverter().IsLegalDeviceName(device));
-        }
-
-        [Theory]
-        [InlineData("X3.4", 0x6034u, true)]
-        [InlineData("SM3", 0x4003u, true)]
-        [InlineData("D100", 100u, false)]
-        [InlineData("HC3", 0xFC03u, false)]
-        [InlineData("U7", 0x80000007u, false)]
-        public void AS300DevAddrConverter_ConvertsBothWays(string device, uint addr, bool isBool)
-        {
-            AS300DevAddrConverter converter = new AS300DevAddrConverter();
-
-            Assert.Equal(addr, converter.DeviceToAddress(device));
-            Assert.Equal(device, isBool ? converter.AddressToBoolDevice(addr) : converter.AddressToValueDevice(addr));
         }
 
         /// <summary>
