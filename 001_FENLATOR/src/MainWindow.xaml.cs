@@ -219,14 +219,12 @@ namespace FENLATOR
                 ), System.Windows.Threading.DispatcherPriority.ContextIdle, null);
 
                 // A new catalog starts with version prodCatalogVer_DDF and a fixed set of class
-                // nodes. File.Create makes the file exist before the backup copy below.
+                // nodes. It is saved at once, so the backup copy below and the file left when no
+                // file gets imported are a valid catalog.
                 if (System.IO.File.Exists(this.lorleriaStudioPath + @"\DDF\Index_Table\ProdCatalog.ddfit")) // 若DDF索引表存在，則讀入；否則新產生DDF索引表
                     xmlProdCatalog.Load(this.lorleriaStudioPath + @"\DDF\Index_Table\ProdCatalog.ddfit");
                 else
                 {
-                    //建立檔案
-                    File.Create(this.lorleriaStudioPath + @"\DDF\Index_Table\ProdCatalog.ddfit").Close();
-
                     //建立『ProdCatalog』node
                     newElement = xmlProdCatalog.CreateElement("ProdCatalog");
                     attribute = xmlProdCatalog.CreateAttribute("Version");
@@ -265,6 +263,12 @@ namespace FENLATOR
                     attribute.Value = "DPM";
                     tmpElement.Attributes.Append(attribute);
                     newElement.AppendChild(tmpElement);
+
+                    //建立檔案
+                    using (System.IO.TextWriter TW = new System.IO.StreamWriter(this.lorleriaStudioPath + @"\DDF\Index_Table\ProdCatalog.ddfit", false, Encoding.UTF8))
+                    {
+                        xmlProdCatalog.Save(TW);
+                    }
                 }
 
                 // This copy of the catalog is what the outer catch restores on failure. It lives
@@ -785,8 +789,8 @@ namespace FENLATOR
         }
 
         /// <summary>
-        /// The lists are cleared only after the report has been shown, so errors from one run never
-        /// carry into the next.
+        /// The lists are cleared after the report has been shown, and when an import starts, so
+        /// errors from one run never carry into the next.
         /// </summary>
         private void displayImportFailureReport()
         {
@@ -937,6 +941,9 @@ namespace FENLATOR
             // window is shown.
             if (myRB_DDF.IsChecked == true)
             {
+                // A run that fails (-1) shows no report, so its errors are dropped here.
+                fileNameList.Clear();
+                errorReasonList.Clear();
                 returnVal = selectDDF();
             }
 
