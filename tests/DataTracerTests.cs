@@ -208,6 +208,22 @@ namespace Tests
             Assert.Equal("The project configuration file is invalid!", ex.MsgInCurrentLanguage);
         }
 
+        /// <summary>
+        /// The tracer and logger open a link per request, polling on every timer tick: closing
+        /// one must leave no socket in TIME_WAIT, or the local ports run out.
+        /// </summary>
+        [Fact]
+        public void StatePolling_LeavesNoSocketInTimeWait()
+        {
+            for (int i = 0; i < 20; i++)
+                Act(State.Act_GetTracerState);
+
+            string port = ":" + ScopeComMgr.ComMgrServerPort.ToString("X4");
+            Assert.DoesNotContain(File.ReadAllLines("/proc/net/tcp").Skip(1).Concat(File.ReadAllLines("/proc/net/tcp6").Skip(1))
+                    .Select(l => l.Split(' ', StringSplitOptions.RemoveEmptyEntries)),
+                f => (f[1].EndsWith(port) || f[2].EndsWith(port)) && f[3] == "06");
+        }
+
         /////****** Private Functions ******/////
         private byte[] Exchange(byte[] request)
         {

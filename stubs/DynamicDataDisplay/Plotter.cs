@@ -1,6 +1,7 @@
 // Stand-in for the outside plotting library Microsoft.Research.DynamicDataDisplay (not served by NuGet).
 // Only the members the programs use, written from their callers. The plotter draws each line graph as a
-// plain polyline mapped into Viewport.Visible; there are no axes, ticks or legend on screen.
+// plain polyline mapped into Viewport.Visible, which follows the data as the library's does by default;
+// there are no axes, ticks or legend on screen.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -57,7 +58,9 @@ namespace Microsoft.Research.DynamicDataDisplay {
 
     /// <summary>
     /// The data rectangle the plotter shows (X from Left to Right, Y from Top up to Bottom, i.e.
-    /// Y is the lowest value shown and Y + Height the highest). Starts as (0, 0, 1, 1).
+    /// Y is the lowest value shown and Y + Height the highest). Starts as (0, 0, 1, 1). After the
+    /// points of a line graph change it is their bounds (as FitToView), fitted when next read; a
+    /// rectangle the program sets stands until the next change.
     /// </summary>
     public class Viewport2D {
         internal Viewport2D(Plotter2D owner) {
@@ -65,8 +68,16 @@ namespace Microsoft.Research.DynamicDataDisplay {
         }
 
         public Rect Visible {
-            get { return visible; }
+            get {
+                if (owner.FitPending) {
+                    owner.FitPending = false;
+                    Rect bounds = owner.DataBounds();
+                    if (!bounds.IsEmpty) visible = bounds;
+                }
+                return visible;
+            }
             set {
+                owner.FitPending = false;
                 visible = value;
                 owner.Refresh();
             }
@@ -100,11 +111,26 @@ namespace Microsoft.Research.DynamicDataDisplay {
         /// Without any point the visible rectangle stays as it is.
         /// </summary>
         public void FitToView() {
+            Rect bounds = DataBounds();
+            if (!bounds.IsEmpty) Viewport.Visible = bounds;
+        }
+
+        internal Rect DataBounds() {
             Rect bounds = Rect.Empty;
             foreach (KeyValuePair<LineGraph, IEnumerable<Point>> line in Lines())
                 foreach (Point p in line.Value)
                     bounds.Union(p);
-            if (!bounds.IsEmpty) Viewport.Visible = bounds;
+            return bounds;
+        }
+
+        /// <summary>
+        /// Set when the points of a line graph change; the view is fitted to them when next read.
+        /// </summary>
+        internal bool FitPending { get; set; }
+
+        internal virtual void OnDataChanged() {
+            FitPending = true;
+            Refresh();
         }
 
         /// <summary>
@@ -199,6 +225,10 @@ namespace Microsoft.Research.DynamicDataDisplay {
             master?.Refresh();
         }
 
+        internal override void OnDataChanged() {
+            master?.OnDataChanged();
+        }
+
         /////****** Private Varibales ******/////
         private Plotter2D master = null;
         private double scale = 1;
@@ -206,13 +236,13 @@ namespace Microsoft.Research.DynamicDataDisplay {
     }
 
     /// <summary>
-    /// One line drawn from a point data source; it redraws its plotter when the data change.
+    /// One line drawn from a point data source; its plotter follows the data when they change.
     /// </summary>
     public class LineGraph : DependencyObject, IPlotterElement {
         public LineGraph(IPointDataSource dataSource, Color color, double thickness) {
             DataSource = dataSource;
             Pen = new Pen(new SolidColorBrush(color), thickness);
-            dataSource.DataChanged += (sender, e) => plotter?.Refresh();
+            dataSource.DataChanged += (sender, e) => plotter?.OnDataChanged();
         }
 
         public IPointDataSource DataSource { get; }

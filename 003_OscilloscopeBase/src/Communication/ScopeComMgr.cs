@@ -81,10 +81,14 @@ namespace OscilloscopeBase.Communication
         }
 
         /// <summary>
-        /// Closes the link; a second call does nothing.
+        /// Closes (resets) the link; a second call does nothing.
         /// </summary>
         public void Close()
         {
+            // A link is opened for every request: a reset (timeout 0) leaves no socket in TIME_WAIT
+            // to use up the local ports, as the stream's graceful shutdown would.
+            if (this.client != null)
+                this.client.Client.Close(0);
             if (this.stream != null)
                 this.stream.Dispose();
             if (this.client != null)
