@@ -65,10 +65,12 @@ namespace Prj_DataLogger
             private set { isAutoMode = value; OnButtonStatesChanged(); }
         }
         /// <summary>
-        /// The one-shot jobs (uploads, downloads, memory card) run only from the Stop state, that is
-        /// online with neither mode pressed.
+        /// Config uploads and downloads run only from the Stop state, that is online with neither
+        /// mode pressed. The record jobs (upload, memory card) also run while recording: DataLogger
+        /// then asks whether to go on recording.
         /// </summary>
         public bool CanRunJob { get { return IsOnline && !IsRecording && !IsAutoMode; } }
+        public bool CanRunRecordsJob { get { return IsOnline && !IsAutoMode; } }
         public bool CanRecord { get { return IsOnline && !IsAutoMode; } }
         public bool CanMonitor { get { return IsOnline && !IsRecording; } }
         public bool CanEditSampleParams { get { return !IsRecording && !IsAutoMode; } }
@@ -332,6 +334,7 @@ namespace Prj_DataLogger
             OnPropertyChanged(() => IsRecording);
             OnPropertyChanged(() => IsAutoMode);
             OnPropertyChanged(() => CanRunJob);
+            OnPropertyChanged(() => CanRunRecordsJob);
             OnPropertyChanged(() => CanRecord);
             OnPropertyChanged(() => CanMonitor);
             OnPropertyChanged(() => CanEditSampleParams);

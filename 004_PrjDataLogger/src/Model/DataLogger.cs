@@ -1166,6 +1166,10 @@ namespace Prj_DataLogger.Model
                         try
                         {
                             DownloadAllConfig();
+                            // Compare below with what the PLC holds now, not with the empty lists
+                            // read before the download.
+                            UploadDeviceAddr(ref bitDevices, ref wordDevices, ref realDevices);
+                            config = UploadSampleParam();
                         }
                         catch (ScopeApException sae)
                         {
