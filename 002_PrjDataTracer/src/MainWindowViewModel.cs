@@ -26,7 +26,7 @@ namespace Prj_DataTracer
         private Window owner = null;
         private ChartPlotter plotter = null;
         private DataTracer tracer = null;
-        private ScopeDisplayItemsColor colorItems = new ScopeDisplayItemsColor();
+        private ScopeDisplayItemsColor colorItems = new ScopeDisplayItemsColor { Background = Colors.White };
         private static readonly Color[] lineColors = { Colors.Red, Colors.Blue, Colors.Green, Colors.DarkOrange, Colors.Magenta, Colors.Brown, Colors.Teal, Colors.Purple };
 
         private bool isOnline = false;
@@ -110,6 +110,8 @@ namespace Prj_DataTracer
         {
             this.owner = owner;
             this.plotter = plotter;
+            // The plot shows the colours the display dialog opens with (the trigger line is bound).
+            this.plotter.Background = new SolidColorBrush(this.colorItems.Background);
             this.tracer = new DataTracer(plotter);
             this.tracer.SetUIHandler(this);
 

@@ -31,7 +31,7 @@ namespace Prj_DataLogger
         private Window owner = null;
         private ChartPlotter plotter = null;
         private DataLogger dataLogger = null;
-        private ScopeDisplayItemsColor colorItems = new ScopeDisplayItemsColor();
+        private ScopeDisplayItemsColor colorItems = new ScopeDisplayItemsColor { Background = Colors.White };
         private bool isOnline = false;
         private bool isRecording = false;
         private bool isAutoMode = false;
@@ -119,6 +119,8 @@ namespace Prj_DataLogger
         {
             this.owner = owner;
             this.plotter = plotter;
+            // The plot shows the background the display dialog opens with.
+            plotter.Background = new SolidColorBrush(colorItems.Background);
             dataLogger = new DataLogger(plotter);
             dataLogger.SetUIHandler(this);
             dataLogger.SetDisplayViewport(SetViewport);

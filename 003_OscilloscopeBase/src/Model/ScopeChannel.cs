@@ -246,12 +246,20 @@ namespace OscilloscopeBase.Model {
         }
 
         /// <summary>
-        /// Drops the oldest point from both buffers and always returns an empty Point.
+        /// Drops the oldest point from both buffers and moves the kept points one step left, so the
+        /// next dot (X = dotCounter + 1 on the integer axis) comes at the right end. Always returns
+        /// an empty Point.
         /// </summary>
         public Point PopOnePoint() {
             points.RemoveAt(0);
 
             rawPoints.RemoveAt(0);
+
+            foreach (RingArray<Point> buffer in new RingArray<Point>[] { points, rawPoints }) {
+                List<Point> kept = buffer.Select(p => new Point(p.X - 1, p.Y)).ToList();
+                buffer.Clear();
+                kept.ForEach(buffer.Add);
+            }
 
             dotCounter--;
             return new Point();
