@@ -133,7 +133,8 @@ namespace Prj_DataTracer
         }
 
         /// <summary>
-        /// X from all points (FitToView), Y from the channels' fitted min and max.
+        /// Fits the view to every drawn point (FitToView), which carries the shift that Separate,
+        /// Merge and Shift give each channel.
         /// </summary>
         public bool FitToScopeView(object sender)
         {
@@ -145,15 +146,15 @@ namespace Prj_DataTracer
             if (yMin > yMax)
                 return false;
 
-            // A flat trace still gets a visible height.
-            if (yMin == yMax)
-            {
-                yMin -= 1;
-                yMax += 1;
-            }
-
             this.plotter.FitToView();
-            SetViewport(yMin, yMax);
+
+            Rect visible = this.plotter.Viewport.Visible;
+
+            // A flat trace still gets a visible height.
+            if (visible.Height == 0)
+                SetViewport(visible.Y - 1, visible.Y + 1);
+            else
+                PlaceTriggerLine();
 
             return true;
         }
@@ -426,7 +427,7 @@ namespace Prj_DataTracer
 
             if (wnd.ShowDialog() == true)
             {
-                AddSampleSrc(wnd.SymbolName, wnd.DeviceName, wnd.DataType);
+                AddSampleSrc(wnd.SymbolName, wnd.DeviceName, DataTypeOfDialog(wnd, null));
                 this.tracer.CalcDeviceIndex();
             }
         }
@@ -447,7 +448,7 @@ namespace Prj_DataTracer
                 String trigDevice = SampleParamPageData.TriggerSymbolDevice;
 
                 RemoveSampleSrc(row);
-                AddSampleSrc(wnd.SymbolName, wnd.DeviceName, wnd.DataType, row.SampleSrcNo, index);
+                AddSampleSrc(wnd.SymbolName, wnd.DeviceName, DataTypeOfDialog(wnd, row), row.SampleSrcNo, index);
                 SampleParamPageData.TriggerSymbolDevice = trigDevice;
                 this.tracer.CalcDeviceIndex();
             }
@@ -477,6 +478,19 @@ namespace Prj_DataTracer
                 throw new ScopeApException(ScopeDTracerLangMsgKey.Msg_SymbolAndDeviceCannotEmpty);
             if (!new DeviceAddressConverter().IsLegalDeviceName(deviceName))
                 throw new ScopeApException(ScopeDTracerLangMsgKey.Msg_CannotRecognizeDeviceName, new String[] { deviceName });
+        }
+
+        /// <summary>
+        /// The dialog's data type while its device is the one the type came from (the modified row's
+        /// device, or a picked symbol's address); a device typed by hand gets none, so AddSampleSrc
+        /// takes the type from the device name.
+        /// </summary>
+        private string DataTypeOfDialog(ModifySampleSrcWnd wnd, Table_SamplingSource row)
+        {
+            bool typeIsOfDevice = (row != null && row.DeviceName == wnd.DeviceName && row.OriginDataType == wnd.DataType)
+                || DeviceTable.Any(d => d.Addr.Trim().ToUpper() == wnd.DeviceName && d.DataType == wnd.DataType);
+
+            return typeIsOfDevice ? wnd.DataType : "";
         }
 
         /// <summary>

@@ -142,23 +142,21 @@ namespace Prj_DataLogger
 
         #region ILoggerUIHandle
         /// <summary>
-        /// Fits X to every point and Y to the extremes of the device channels.
+        /// Fits X and Y to every drawn point.
         /// </summary>
         public bool FitToScopeView(object sender)
         {
             double yMin = 0, yMax = 0;
-            plotter.FitToView();
             dataLogger.GetFitYAxisMinMax(ref yMin, ref yMax);
             // An empty device map gives yMin > yMax: nothing to fit.
             if (yMin > yMax)
                 return false;
+            // The drawn points carry the shift of Separate, Merge and Shift, and FitToView fits to them.
+            plotter.FitToView();
+            Rect visible = plotter.Viewport.Visible;
             // A flat line still needs a visible height.
-            if (yMin == yMax)
-            {
-                yMin -= 1;
-                yMax += 1;
-            }
-            SetViewport(yMin, yMax);
+            if (visible.Height == 0)
+                SetViewport(visible.Y - 1, visible.Y + 1);
             return true;
         }
 
@@ -413,9 +411,7 @@ namespace Prj_DataLogger
                 ModifySampleSrcWnd wnd = new ModifySampleSrcWnd(owner, GetDeviceTable(), CheckSampleSrc);
                 if (wnd.ShowDialog() == true)
                 {
-                    Table_SamplingSource src = new Table_SamplingSource();
-                    SetSampleSrc(src, wnd);
-                    SampleParamPage.DgSampleSrc.Add(src);
+                    SampleParamPage.DgSampleSrc.Add(NewSampleSrc(wnd, null));
                     RebuildDevices();
                 }
             }
@@ -439,7 +435,8 @@ namespace Prj_DataLogger
                 ModifySampleSrcWnd wnd = new ModifySampleSrcWnd(owner, GetDeviceTable(), src, CheckSampleSrc);
                 if (wnd.ShowDialog() == true)
                 {
-                    SetSampleSrc(src, wnd);
+                    // A new row, so that the grid shows every column of it, the data type included.
+                    SampleParamPage.DgSampleSrc[SampleParamPage.DgSampleSrc.IndexOf(src)] = NewSampleSrc(wnd, src);
                     RebuildDevices();
                 }
             }
@@ -469,17 +466,21 @@ namespace Prj_DataLogger
         }
 
         /// <summary>
-        /// A device typed in by hand has no data type from the device table; it is taken from the
-        /// device name. The type must be one the logger samples.
+        /// The dialog's data type is kept while its device is the one the type came from (the
+        /// modified row's device, or a picked symbol's address); a device typed in by hand takes the
+        /// type of its name. The type must be one the logger samples.
         /// </summary>
-        private void SetSampleSrc(Table_SamplingSource src, ModifySampleSrcWnd wnd)
+        private Table_SamplingSource NewSampleSrc(ModifySampleSrcWnd wnd, Table_SamplingSource origin)
         {
-            string dataType = string.IsNullOrEmpty(wnd.DataType)
-                ? new DeviceDataTypeChecker().GetDataTypeByDeviceName(wnd.DeviceName) : wnd.DataType;
+            bool typeIsOfDevice = (origin != null && origin.DeviceName == wnd.DeviceName && origin.OriginDataType == wnd.DataType)
+                || GetDeviceTable().Any(d => d.Addr.Trim().ToUpper() == wnd.DeviceName && d.DataType == wnd.DataType);
+            string dataType = typeIsOfDevice ? wnd.DataType : new DeviceDataTypeChecker().GetDataTypeByDeviceName(wnd.DeviceName);
             dataLogger.ChkSrcDataType(dataType);
+            Table_SamplingSource src = new Table_SamplingSource();
             src.SymbolName = wnd.SymbolName;
             src.DeviceName = wnd.DeviceName;
             src.OriginDataType = dataType;
+            return src;
         }
 
         private List<DeviceTableData> GetDeviceTable()
