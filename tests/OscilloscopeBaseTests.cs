@@ -1,7 +1,17 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Windows;
+using Microsoft.Research.DynamicDataDisplay.Common;
 using OscilloscopeBase.CustomizedException;
+using OscilloscopeBase.General;
+using OscilloscopeBase.Helper;
+using OscilloscopeBase.Model;
 using OscilloscopeBase.Model.DataClass;
+using OscilloscopeBase.Mvvm;
 using OscilloscopeBase.Utilities;
 using Xunit;
 
@@ -65,6 +75,20 @@ namespace Tests
 
             Assert.Null(converter.AddressToBoolDevice(0x3000));
             Assert.Null(converter.AddressToValueDevice(0xC801));
+        }
+
+        /// <summary>
+        /// A converter without a can-dot table still converts plain names and refuses unknown ones.
+        /// </summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void DevAddrConverter_WithoutCanDotTableConvertsPlainNames(bool emptyTable)
+        {
+            PlainConverter converter = new PlainConverter(emptyTable ? new StartingAddrDevPairCanDot[0] : null);
+
+            Assert.Equal(0x1005u, converter.DeviceToAddress("M5"));
+            Assert.False(converter.IsLegalDeviceName("Q5"));
         }
 
         [Theory]
@@ -220,6 +244,135 @@ namespace Tests
 
             config.IspLanguage = "XYZ";
             Assert.Equal("en-US", config.ScopeAppLang);
+        }
+
+        /// <summary>
+        /// Past 650 dots only every 10th is drawn, also once the raw buffer is full.
+        /// </summary>
+        [Fact]
+        public void ScopeChannel_LongRecordingKeepsDrawing()
+        {
+            ScopeChannel channel = NewParentChannel();
+            for (int i = 0; i < 700; i++)
+                channel.AddOneDot(i);
+
+            Assert.Equal(691, Buffer(channel, "points").Last().X);
+            Assert.Equal(700, Buffer(channel, "rawPoints").Last().X);
+        }
+
+        [Fact]
+        public void ScopeChannel_RedrawPastShortRangeKeepsTheCounter()
+        {
+            ScopeChannel channel = NewParentChannel();
+            channel.Redraw(Enumerable.Range(40000, 3).Select(x => new Point(x, 1)).ToList());
+
+            // Past 16384 dots only every 50th is drawn.
+            Assert.True(channel.MaxCapacityIsFull);
+            Assert.Equal(new double[] { 40000 }, Buffer(channel, "points").Select(p => p.X));
+        }
+
+        /// <summary>
+        /// Two controls bound with different parameters query again on each change; that settles.
+        /// </summary>
+        [Fact]
+        public void DelegateCommand_RequeryWithTwoParametersSettles()
+        {
+            DelegateCommand command = new DelegateCommand(p => { }, p => p != null);
+            int raised = 0;
+            command.CanExecuteChanged += (s, e) =>
+            {
+                if (++raised > 10)
+                    return;
+                command.CanExecute("a");
+                command.CanExecute(null);
+            };
+
+            Assert.True(command.CanExecute("a"));
+            Assert.False(command.CanExecute(null));
+            Assert.Equal(1, raised);
+        }
+
+        [Fact]
+        public void CulturesHelper_CultureChangeReachesAnInstanceCultureProperty()
+        {
+            InstanceCultureResx resx = new InstanceCultureResx();
+            new CulturesHelper(resx);
+            CultureInfo culture = CultureInfo.GetCultureInfo("en-GB");
+            CulturesHelper.SupportedCultures.Add(culture);
+            try
+            {
+                CulturesHelper.CurrentCulture = culture;
+                Assert.Same(culture, resx.Culture);
+            }
+            finally
+            {
+                CulturesHelper.CurrentCulture = null;
+                CulturesHelper.SupportedCultures.Remove(culture);
+            }
+        }
+
+        [Fact]
+        public void Language_FormatCanBeSetBeforeAnyInstance()
+        {
+            Language.SetFormat(Language.LanguageType.en_us);
+
+            Assert.Equal(Language.LanguageType.en_us, new Language("Missing").Format);
+        }
+
+        /// <summary>
+        /// A parent channel on the integer axis, made without its constructor, which needs a plotter
+        /// (a WPF control the test host cannot create); only its two point buffers are set.
+        /// </summary>
+        private static ScopeChannel NewParentChannel()
+        {
+            ScopeChannel channel = (ScopeChannel)RuntimeHelpers.GetUninitializedObject(typeof(ScopeChannel));
+            foreach (string name in new[] { "points", "rawPoints" })
+                typeof(ScopeChannel).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)
+                    .SetValue(channel, new RingArray<Point>(ScopeChannel.MONITOR_DOT_COUNT));
+            return channel;
+        }
+
+        private static RingArray<Point> Buffer(ScopeChannel channel, string name)
+        {
+            return (RingArray<Point>)typeof(ScopeChannel).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(channel);
+        }
+
+        private class InstanceCultureResx
+        {
+            public CultureInfo Culture { get; set; }
+        }
+
+        /// <summary>
+        /// Bit devices M0-M100 at 0x1000, no value tables; the can-dot table as given.
+        /// </summary>
+        private class PlainConverter : DevAddrConverterBase
+        {
+            private readonly StartingAddrDevPairCanDot[] canDot;
+
+            public PlainConverter(StartingAddrDevPairCanDot[] canDot)
+            {
+                this.canDot = canDot;
+            }
+
+            protected override StartingAddrDevPairBase[] GetBoolStartingAddrDevDef()
+            {
+                return new[] { new StartingAddrDevPairBase { DeviceName = "M", StartAddrWithoutDot = 0x1000, Length = 100 } };
+            }
+
+            protected override StartingAddrDevPairCanDot[] GetValueCanDotStartingAddrDevDef()
+            {
+                return canDot;
+            }
+
+            protected override StartingAddrDevPairBase[] GetValueStartingAddrDevDef()
+            {
+                return null;
+            }
+
+            protected override StartingAddrDevPairBase[] GetBoolAndValueStartingAddrDevDef()
+            {
+                return null;
+            }
         }
 
         private static string WriteTempFile(string extension, params string[] lines)

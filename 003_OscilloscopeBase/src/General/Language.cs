@@ -82,7 +82,7 @@ namespace OscilloscopeBase.General
 
         #region Class
 
-        private static List<Language> totalLanguage;
+        private static List<Language> totalLanguage = new List<Language>();
 
         #endregion
 

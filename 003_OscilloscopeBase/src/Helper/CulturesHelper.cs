@@ -342,7 +342,7 @@ namespace OscilloscopeBase.Helper
                 propertyInfo = item.GetType().GetProperty(CULTURE);
                 if (propertyInfo != null)
                 {
-                    propertyInfo.SetValue(propertyInfo, cultureInfo, null);
+                    propertyInfo.SetValue(item, cultureInfo, null);
                 }
             }
         }

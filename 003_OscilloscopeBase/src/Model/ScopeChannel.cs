@@ -234,7 +234,7 @@ namespace OscilloscopeBase.Model {
 
             // Type conversion and the child shift are applied only to drawn points. Example:
             // ShiftDivs 2, Div 0.5 and ScopeSpan 10 raise y by 10.
-            if (rawPoints.Count % downSampleLength == 0) {
+            if (dotCounter % downSampleLength == 0) {
                 y = ConvertToSelectedDataType(dWordDisplayType, y);
                 if (!IsParent)
                     y += ((double)yScale.ShiftDivs * yScale.Div * NumericTicksProvider.ScopeSpan);
@@ -287,7 +287,7 @@ namespace OscilloscopeBase.Model {
             // On the integer axis the counter restarts at the first X, so replayed points keep
             // their column positions and downsampling phase.
             if (usingHorizAxis == AvailableHorizAxis.IntegerAxis)
-                dotCounter = (short)(originPoints[0].X);    // Guarantee first dot is keeped
+                dotCounter = (int)(originPoints[0].X);    // Guarantee first dot is keeped
 
             HorizontalDateTimeAxis dateTimeAxis = new HorizontalDateTimeAxis();
             foreach (Point p in originPoints) {

@@ -13,6 +13,8 @@ namespace OscilloscopeBase.Mvvm {
 
         private bool canExecuteCache;
 
+        private bool raisingCanExecuteChanged;
+
         /// <summary>
         /// Both delegates are required. A null delegate throws when its command method is called.
         /// </summary>
@@ -26,15 +28,20 @@ namespace OscilloscopeBase.Mvvm {
         public bool CanExecute(object parameter) {
             bool tempCanExecute = canExecute(parameter);
 
-            // The event is raised from inside CanExecute itself, so a listener that queries again
-            // sees the cached value and the raising stops.
+            // The event is raised from inside CanExecute itself. A listener that queries again, with
+            // this or another parameter, gets its result without a new event, so the raising stops.
             if (canExecuteCache != tempCanExecute) {
                 canExecuteCache = tempCanExecute;
-                if (CanExecuteChanged != null) {
-                    CanExecuteChanged(this, new EventArgs());
+                if (CanExecuteChanged != null && !raisingCanExecuteChanged) {
+                    raisingCanExecuteChanged = true;
+                    try {
+                        CanExecuteChanged(this, new EventArgs());
+                    } finally {
+                        raisingCanExecuteChanged = false;
+                    }
                 }
             }
-            return canExecuteCache;
+            return tempCanExecute;
         }
 
         public void Execute(object parameter) {

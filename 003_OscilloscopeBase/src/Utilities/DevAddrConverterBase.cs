@@ -214,7 +214,8 @@ namespace OscilloscopeBase.Utilities
             StartingAddrDevPairBase[] deviceAddrs = combinedPair.ToArray();
 
             // Table names go into the pattern unescaped, so they must not contain regex
-            // metacharacters.
+            // metacharacters. A missing or empty table gives an empty pattern, which matches
+            // nothing here.
             string regExprWithDot = GetRegexStr(valueCanDotAddrs, true);
             Regex regExWithDot = new Regex(regExprWithDot,
                                         RegexOptions.IgnoreCase | RegexOptions.Compiled);
@@ -224,8 +225,9 @@ namespace OscilloscopeBase.Utilities
                                         RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
             uint retAddr = 0;
+            bool recognized = false;
 
-            if (regExWithDot.IsMatch(device))
+            if (regExprWithDot.Length > 0 && regExWithDot.IsMatch(device))
             {
                 foreach (StartingAddrDevPairCanDot objValueCanDot in valueCanDotAddrs)
                 {
@@ -261,16 +263,17 @@ namespace OscilloscopeBase.Utilities
                             // Offsets up to and including Length pass. FindTheClosestDeviceName
                             // uses the same inclusive bound, so both directions accept the same
                             // range.
-                            if (retAddr > (objValueCanDot.StartAddrWithDot + objValueCanDot.Length))
+                            if (16UL * firstPosition + secondPosition > (ulong)objValueCanDot.Length)
                                 throw new Exception(strErrorMsg);
 
+                            recognized = true;
                             break;
                         } // end of if
                     } // end of if
                 } // end of for
 
             }
-            else if (regExWithoutDot.IsMatch(device))
+            else if (regExprWithoutDot.Length > 0 && regExWithoutDot.IsMatch(device))
             {
                 foreach (StartingAddrDevPairBase objDevAddr in deviceAddrs)
                 {
@@ -285,9 +288,10 @@ namespace OscilloscopeBase.Utilities
                             // For dot-less start S, "SR5" gives S + 5.
                             retAddr = objDevAddr.StartAddrWithoutDot + position;
 
-                            if (retAddr > (objDevAddr.StartAddrWithoutDot + objDevAddr.Length))
+                            if (position > objDevAddr.Length)
                                 throw new Exception("cannot recognize device (" + device + ")");
 
+                            recognized = true;
                             break;
                         }
                     }
@@ -297,6 +301,10 @@ namespace OscilloscopeBase.Utilities
             {
                 throw new Exception("cannot recognize device (" + device + ")");
             }
+
+            // A name whose number parses for no entry, e.g. one too long for a uint, is unknown.
+            if (!recognized)
+                throw new Exception("cannot recognize device (" + device + ")");
 
             return retAddr;
         }
