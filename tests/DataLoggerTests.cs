@@ -63,13 +63,15 @@ namespace Tests
         [Fact]
         public void Records_UploadedPerDeviceIndexUntilNoneRemain()
         {
-            Record(new uint[] { 3 }, new uint[] { 101 }, 40);
+            Record(new uint[] { 3 }, new uint[] { 101 }, 40, new uint[] { 202 });
             Assert.Equal(40, Act(State.Act_StartToUploadRecords).RecordCount);
 
             Assert.Equal(Enumerable.Range(0, 40).Select(i => StandInServer.BitSample(3, i)),
                 UploadRecords<bool>(0, DeviceInfo.DeviceDataType.Type_Bit));
             Assert.Equal(Enumerable.Range(0, 40).Select(i => StandInServer.ValueSample(101, i)),
                 UploadRecords<int>(1, DeviceInfo.DeviceDataType.Type_Word));
+            Assert.Equal(Enumerable.Range(0, 40).Select(i => (float)StandInServer.ValueSample(202, i)),
+                UploadRecords<float>(2, DeviceInfo.DeviceDataType.Type_Real));
         }
 
         [Fact]
@@ -164,9 +166,9 @@ namespace Tests
         /// <summary>
         /// Records the given number of samples at 1 ms and waits until the full logger stops.
         /// </summary>
-        private void Record(uint[] bits, uint[] words, int points)
+        private void Record(uint[] bits, uint[] words, int points, uint[] reals = null)
         {
-            Download(bits, words, null, Config(1, points, 0));
+            Download(bits, words, reals, Config(1, points, 0));
             Act(State.ActSt_RecordingMode);
             Assert.Equal(State.ActSt_Stop, WaitForStop().LoggerState);
         }
@@ -194,7 +196,7 @@ namespace Tests
                 float[] reals = null;
                 remain = 0;
                 dlp.ParseFunc42xxAct0005Resp(Exchange(request), type, ref bits, ref words, ref reals, ref remain);
-                records.AddRange(bits != null ? bits.Cast<object>() : words.Cast<object>());
+                records.AddRange(bits != null ? bits.Cast<object>() : words != null ? words.Cast<object>() : reals.Cast<object>());
             } while (remain > 0);
             return records.Cast<T>().ToList();
         }

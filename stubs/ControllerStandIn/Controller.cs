@@ -298,14 +298,14 @@ namespace ControllerStandIn
         /// <summary>
         /// Device index runs over the bit, word and real lists in that order. Each reply carries the
         /// next batch: [remaining u16][count u16] then, for a bit device, one u32 with record i in
-        /// bit i (always present), else one u32 per record. After the last batch the next request
-        /// starts over. Record i has sample index first + i.
+        /// bit i (always present), else one u32 per record (IEEE single bits for a real device). After
+        /// the last batch the next request starts over. Record i has sample index first + i.
         /// </summary>
         private static void WriteRecords(uint[][] lists, int index, int first, int held, Dictionary<int, int> cursors, Writer w)
         {
             if (lists == null || index >= lists[0].Length + lists[1].Length + lists[2].Length)
                 throw new ExceptionReply(0x8A06);
-            bool bit = index < lists[0].Length;
+            bool bit = index < lists[0].Length, real = index >= lists[0].Length + lists[1].Length;
             uint no = bit ? lists[0][index] : index < lists[0].Length + lists[1].Length
                 ? lists[1][index - lists[0].Length] : lists[2][index - lists[0].Length - lists[1].Length];
             int from;
@@ -327,13 +327,13 @@ namespace ControllerStandIn
             else
             {
                 for (int i = 0; i < count; i++)
-                    w.U32((uint)StandInServer.ValueSample(no, first + from + i));
+                    w.Value(StandInServer.ValueSample(no, first + from + i), real);
             }
         }
 
         /// <summary>
-        /// [bit count u16][packed u32 if any][word count u16][u32 each][real count u16][u32 each],
-        /// all at the given sample index; no devices gives three zero counts.
+        /// [bit count u16][packed u32 if any][word count u16][u32 each][real count u16][IEEE single
+        /// bits each], all at the given sample index; no devices gives three zero counts.
         /// </summary>
         private static void WriteCurrentValues(uint[][] lists, int index, Writer w)
         {
@@ -351,7 +351,7 @@ namespace ControllerStandIn
             {
                 w.U16((ushort)lists[k].Length);
                 foreach (uint no in lists[k])
-                    w.U32((uint)StandInServer.ValueSample(no, index));
+                    w.Value(StandInServer.ValueSample(no, index), k == 2);
             }
         }
 
@@ -398,6 +398,7 @@ namespace ControllerStandIn
             public void U16(ushort v) { Add((byte)(v >> 8)); Add((byte)v); }
             public void U32(uint v) { U16((ushort)(v >> 16)); U16((ushort)v); }
             public void Bytes(byte[] b) { AddRange(b); }
+            public void Value(int v, bool real) { U32(real ? BitConverter.ToUInt32(BitConverter.GetBytes((float)v), 0) : (uint)v); }
 
             /// <summary>
             /// Year, month*100+day, hour*100+minute, second*100+hundredths.

@@ -612,10 +612,8 @@ namespace Prj_DataTracer.Model
                 realRecords = new float[recordCount];
                 for (int i = 0; i < recordCount; i++)
                 {
-                    // Real values are read as integers and converted numerically to float. They
-                    // are not reinterpreted as IEEE bits.
-                    int data = (int)(comm.ReverseBytes(brResp.ReadUInt32()));
-                    realRecords[i] = data;
+                    // Real values come as IEEE single bits, as the trigger values are sent.
+                    realRecords[i] = BitConverter.ToSingle(BitConverter.GetBytes(comm.ReverseBytes(brResp.ReadUInt32())), 0);
                 }
             }
             // Disposing the reader after the stream is allowed because a second Dispose does
@@ -794,9 +792,8 @@ namespace Prj_DataTracer.Model
 
                 for (int i = 0; i < realRecordCount; i++)
                 {
-                    // Same numeric int-to-float conversion as in ParseFunc42xxAct8005Resp.
-                    int data = (int)(comm.ReverseBytes(brResp.ReadUInt32()));
-                    realRecords[i] = data;
+                    // IEEE single bits, as in ParseFunc42xxAct8005Resp.
+                    realRecords[i] = BitConverter.ToSingle(BitConverter.GetBytes(comm.ReverseBytes(brResp.ReadUInt32())), 0);
                 }
             }
 

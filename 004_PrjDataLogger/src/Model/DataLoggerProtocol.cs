@@ -417,11 +417,8 @@ namespace Prj_DataLogger.Model
                 realRecords = new float[recordCount];
                 for (int i = 0; i < recordCount; i++)
                 {
-                    Int32 tmp = (Int32)comm.ReverseBytes(reader.ReadUInt32());
-
-                    // The raw 32-bit value is converted as an integer, so 5 becomes 5.0f rather
-                    // than being reinterpreted as float bits.
-                    realRecords[i] = (float)tmp;
+                    // Real values come as IEEE single bits, as for the Data Tracer.
+                    realRecords[i] = BitConverter.ToSingle(BitConverter.GetBytes(comm.ReverseBytes(reader.ReadUInt32())), 0);
                 }
             }
 
@@ -543,8 +540,7 @@ namespace Prj_DataLogger.Model
                 realRecords = new float[numOfRealDevices];
                 for (int i = 0; i < numOfRealDevices; i++)
                 {
-                    Int32 tmp = (Int32)comm.ReverseBytes(reader.ReadUInt32());
-                    realRecords[i] = tmp;
+                    realRecords[i] = BitConverter.ToSingle(BitConverter.GetBytes(comm.ReverseBytes(reader.ReadUInt32())), 0);
                 }
             }
         }
