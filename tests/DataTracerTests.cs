@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using ControllerStandIn;
@@ -66,6 +69,26 @@ namespace Tests
 
             TracerSamplingConfig uploaded = dtp.ParseFunc42xxAct8004Resp(Exchange(dtp.GenFunc42xxAct8004ReqPacket()));
             Assert.Equal(0, config.CompareTo(uploaded));
+        }
+
+        /// <summary>
+        /// The trigger condition's settings text reads back equal, also where the decimal
+        /// separator is a comma.
+        /// </summary>
+        [Fact]
+        public void TriggerCondition_SettingsTextReadsBackEqualInAnyCulture()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                TracerTriggerCondition condition = Numeric(DataType.Type_Real, 4, -1.5, 2.25);
+                Assert.Equal(0, condition.CompareTo(TracerTriggerCondition.GetInstanceFromIniConfig(condition.ToString())));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
@@ -222,6 +245,46 @@ namespace Tests
             Assert.DoesNotContain(File.ReadAllLines("/proc/net/tcp").Skip(1).Concat(File.ReadAllLines("/proc/net/tcp6").Skip(1))
                     .Select(l => l.Split(' ', StringSplitOptions.RemoveEmptyEntries)),
                 f => (f[1].EndsWith(port) || f[2].EndsWith(port)) && f[3] == "06");
+        }
+
+        /// <summary>
+        /// A poll whose reply never comes (the manager drops the link) throws, and the link is
+        /// released even though the caller's Close is skipped.
+        /// </summary>
+        [Fact]
+        public void StatePolling_ReleasesTheLinkWhenTheReplyFails()
+        {
+            TcpListener manager = new TcpListener(IPAddress.Loopback, 0);
+            manager.Start();
+            int port = ScopeComMgr.ComMgrServerPort;
+            ScopeComMgr.ComMgrServerPort = ((IPEndPoint)manager.LocalEndpoint).Port;
+            try
+            {
+                ScopeComMgr comMgr = ScopeComMgr.GetUsbVirtualComMgr("AS300", "", "127.0.0.1", null);
+                comMgr.SendReq(dtp.GenFunc42xxAct8000ReqPacket(State.Act_GetTracerState));
+                using (Socket link = manager.AcceptSocket())
+                {
+                    link.Shutdown(SocketShutdown.Send);
+                    Assert.Throws<IOException>(() => comMgr.GetResp());
+
+                    link.ReceiveTimeout = 2000;
+                    SocketError end = SocketError.Success;
+                    try
+                    {
+                        while (link.Receive(new byte[256]) > 0) { }
+                    }
+                    catch (SocketException ex)
+                    {
+                        end = ex.SocketErrorCode;
+                    }
+                    Assert.NotEqual(SocketError.TimedOut, end);
+                }
+            }
+            finally
+            {
+                ScopeComMgr.ComMgrServerPort = port;
+                manager.Stop();
+            }
         }
 
         /////****** Private Functions ******/////

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using OscilloscopeBase.General;
 
 namespace Prj_DataTracer.Model
@@ -77,12 +78,13 @@ namespace Prj_DataTracer.Model
 
         /// <summary>
         /// Emits "type,code,word1,word2", which GetInstanceFromIniConfig reads back; word values
-        /// use the current culture, so a comma decimal separator adds fields and the reload fails.
+        /// are written round-trip in the invariant culture, so a comma decimal separator adds no
+        /// fields.
         /// </summary>
         public override string ToString()
         {
             string rs = "";
-            rs += ((short)highByte).ToString() + "," + lowByte.ToString() + "," + word1.ToString() + "," + word2.ToString();
+            rs += ((short)highByte).ToString() + "," + lowByte.ToString() + "," + word1.ToString("R", CultureInfo.InvariantCulture) + "," + word2.ToString("R", CultureInfo.InvariantCulture);
             return rs;
         }
 
@@ -100,10 +102,10 @@ namespace Prj_DataTracer.Model
                 throw new Exception("Ini File Error");
             condition.highByte = (DeviceInfo.DeviceDataType)Convert.ToUInt16(items[0]);
             condition.lowByte = Convert.ToByte(items[1]);
-            // Words are read as single precision, so a double written by ToString may come back
-            // changed and CompareTo after reload may report a difference.
-            condition.word1 = Convert.ToSingle(items[2]);
-            condition.word2 = Convert.ToSingle(items[3]);
+            // Words are read back as the doubles ToString wrote, so CompareTo after reload finds no
+            // difference.
+            condition.word1 = Convert.ToDouble(items[2], CultureInfo.InvariantCulture);
+            condition.word2 = Convert.ToDouble(items[3], CultureInfo.InvariantCulture);
             return condition;
         }
     }

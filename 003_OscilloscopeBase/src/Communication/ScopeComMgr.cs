@@ -56,28 +56,46 @@ namespace OscilloscopeBase.Communication
         }
 
         /// <summary>
-        /// Sends one request frame, opening the link first if it is closed.
+        /// Sends one request frame, opening the link first if it is closed. A failed send closes
+        /// the link.
         /// </summary>
         public void SendReq(byte[] request)
         {
             if (this.client == null)
                 Open();
 
-            WriteBlock(request);
+            try
+            {
+                WriteBlock(request);
+            }
+            catch (Exception)
+            {
+                Close();
+                throw;
+            }
         }
 
         /// <summary>
-        /// Blocks for one reply frame. Throws IOException on a timeout or a lost link.
+        /// Blocks for one reply frame. Throws IOException on a timeout or a lost link, and then
+        /// closes the link, so a caller that skips Close leaves nothing open.
         /// </summary>
         public byte[] GetResp()
         {
             if (this.stream == null)
                 throw new IOException("The link to the communication manager is not open.");
 
-            byte[] head = ReadExactly(4);
-            int length = (head[0] << 24) | (head[1] << 16) | (head[2] << 8) | head[3];
+            try
+            {
+                byte[] head = ReadExactly(4);
+                int length = (head[0] << 24) | (head[1] << 16) | (head[2] << 8) | head[3];
 
-            return ReadExactly(length);
+                return ReadExactly(length);
+            }
+            catch (Exception)
+            {
+                Close();
+                throw;
+            }
         }
 
         /// <summary>
