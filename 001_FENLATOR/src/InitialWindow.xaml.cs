@@ -47,8 +47,22 @@ namespace FENLATOR
             // Initial...
             InitialRoutineDelegate theInitialRoutineDelegate = new InitialRoutineDelegate(this.InitialRoutine);
             // BeginInvoke runs InitialRoutine on a thread-pool thread, so the splash keeps
-            // animating; every UI change inside it must go through the Dispatcher.
-            theInitialRoutineDelegate.BeginInvoke(null, null);
+            // animating; every UI change inside it must go through the Dispatcher. If it fails
+            // (e.g. the error log cannot be opened), the splash shows why and the application
+            // ends, as for a second instance.
+            theInitialRoutineDelegate.BeginInvoke(delegate (IAsyncResult result)
+            {
+                try
+                {
+                    theInitialRoutineDelegate.EndInvoke(result);
+                }
+                catch (Exception ex)
+                {
+                    this.Dispatcher.BeginInvoke(new UpdateTextBlockDelegate(this.UpdateTextBlock), new object[1] { ex.Message });
+                    Thread.Sleep(3000);
+                    this.Dispatcher.BeginInvoke(new EndAppDelegate(this.EndAppRoutine));
+                }
+            }, null);
         }
 
         private void InitialRoutine()

@@ -63,9 +63,9 @@ namespace FENLATOR
                     String tempDeviceDataPath;
                     if (getTempDeviceDateDir(out tempDeviceDataPath) < 0) return -1;
 
-                    // Only the first file's extension picks the branch. The dialog filter offers
-                    // .ddf and .ddp as separate choices.
-                    String extName = Path.GetExtension(openFileDialog.FileNames[0]);
+                    // Only the first file's extension picks the branch, in any case. The dialog
+                    // filter offers .ddf and .ddp as separate choices.
+                    String extName = Path.GetExtension(openFileDialog.FileNames[0]).ToLowerInvariant();
 
                     if (extName == ".ddf")  //選取格式為ddf
                     {
@@ -78,7 +78,7 @@ namespace FENLATOR
                             File.Copy(openFileDialog.FileNames[index], tempDeviceDataPath + "\\" + openFileDialog.SafeFileNames[index]);
 
                             // 複製ProdIcon
-                            string[] pathArray1 = Directory.GetFiles(Path.GetDirectoryName(openFileDialog.FileNames[index]), openFileDialog.SafeFileNames[index].Replace(".ddf", "_ProdIcon.*"), SearchOption.AllDirectories);
+                            string[] pathArray1 = Directory.GetFiles(Path.GetDirectoryName(openFileDialog.FileNames[index]), Path.GetFileNameWithoutExtension(openFileDialog.SafeFileNames[index]) + "_ProdIcon.*", SearchOption.AllDirectories);
                             foreach (string pathArray1Single in pathArray1)
                             {
                                 string sourceFileName = pathArray1Single;
@@ -86,7 +86,7 @@ namespace FENLATOR
                             }
 
                             // 複製ProdNetIcon
-                            string[] pathArray2 = Directory.GetFiles(Path.GetDirectoryName(openFileDialog.FileNames[index]), openFileDialog.SafeFileNames[index].Replace(".ddf", "_ProdNetIcon.*"), SearchOption.AllDirectories);
+                            string[] pathArray2 = Directory.GetFiles(Path.GetDirectoryName(openFileDialog.FileNames[index]), Path.GetFileNameWithoutExtension(openFileDialog.SafeFileNames[index]) + "_ProdNetIcon.*", SearchOption.AllDirectories);
                             foreach (string pathArray2Single in pathArray2)
                             {
                                 string sourceFileName = pathArray2Single;
@@ -94,7 +94,7 @@ namespace FENLATOR
                             }
 
                             // 複製ProdSimIcon
-                            string[] pathArray3 = Directory.GetFiles(Path.GetDirectoryName(openFileDialog.FileNames[index]), openFileDialog.SafeFileNames[index].Replace(".ddf", "_ProdSimIcon.*"), SearchOption.AllDirectories);
+                            string[] pathArray3 = Directory.GetFiles(Path.GetDirectoryName(openFileDialog.FileNames[index]), Path.GetFileNameWithoutExtension(openFileDialog.SafeFileNames[index]) + "_ProdSimIcon.*", SearchOption.AllDirectories);
                             foreach (string pathArray3Single in pathArray3)
                             {
                                 string sourceFileName = pathArray3Single;
@@ -198,7 +198,7 @@ namespace FENLATOR
                 XmlAttribute attribute;
                 String PC, PS, PT, PG, TN, PC_Ori, PT_Ori, ProdFuncName, NT;
                 string[] PB;
-                int NowFWVer;
+                Version NowFWVer;
 
                 if (!Directory.Exists(this.lorleriaStudioPath + @"\DDF\Index_Table"))
                     Directory.CreateDirectory(this.lorleriaStudioPath + @"\DDF\Index_Table");
@@ -306,10 +306,10 @@ namespace FENLATOR
                             continue;
                         }
 
-                        // The Revision attribute is read with its dots removed and parsed as an
-                        // integer. For example, "1.2.3" becomes 123. The installed file's number
-                        // is kept in NowFWVer for the comparison below.
-                        bool resultBool1 = int.TryParse(((XmlElement)xmlDDFProfile.SelectSingleNode("DeviceProfile/File/Content/BuilderDescr")).GetAttribute("Revision").Replace(".", ""), out NowFWVer);   // read the file FW version
+                        // The Revision attribute is read as a dotted version and compared part by
+                        // part, so "1.10" is newer than "1.9". The installed file's revision is
+                        // kept in NowFWVer for the comparison below.
+                        bool resultBool1 = TryParseRevision(((XmlElement)xmlDDFProfile.SelectSingleNode("DeviceProfile/File/Content/BuilderDescr"))?.GetAttribute("Revision"), out NowFWVer);   // read the file FW version
 
                         if (!resultBool1)
                         {
@@ -321,8 +321,8 @@ namespace FENLATOR
                         if (originalXMLContent2 != "Error")
                         {
                             xmlDDFProfile.LoadXml(originalXMLContent2);
-                            int NewFWVer;
-                            bool resultBool2 = int.TryParse(((XmlElement)xmlDDFProfile.SelectSingleNode("DeviceProfile/File/Content/BuilderDescr")).GetAttribute("Revision").Replace(".", ""), out NewFWVer);
+                            Version NewFWVer;
+                            bool resultBool2 = TryParseRevision(((XmlElement)xmlDDFProfile.SelectSingleNode("DeviceProfile/File/Content/BuilderDescr"))?.GetAttribute("Revision"), out NewFWVer);
 
                             if (resultBool2)
                             {
@@ -419,58 +419,68 @@ namespace FENLATOR
                             continue;
                         }
 
-                        Content = xmlDDFProfile.SelectSingleNode("DeviceProfile/File/Content/LangSupport");
-                        PB = new String[Content.ChildNodes.Count];
-
-                        // 確認是否為次版號較大之ProdCatalog
-                        tmpNode = xmlDDFProfile.SelectSingleNode("DeviceProfile/Product/OrigVersion");
-                        tmpElement = (XmlElement)tmpNode;
-                        if (int.TryParse(tmpElement.GetAttribute("FWVer").Replace(".", ""), out NowFWVer))
+                        // A file that lacks one of the elements read here is rejected on its own, like
+                        // one whose names are malformed.
+                        try
                         {
-                            XmlNodeList XmlNodeListVer = xmlDDFProfile.SelectNodes("DeviceProfile/Product/Version");
-                            foreach (XmlNode NodeVer in XmlNodeListVer)
+                            Content = xmlDDFProfile.SelectSingleNode("DeviceProfile/File/Content/LangSupport");
+                            PB = new String[Content.ChildNodes.Count];
+
+                            // 確認是否為次版號較大之ProdCatalog
+                            tmpNode = xmlDDFProfile.SelectSingleNode("DeviceProfile/Product/OrigVersion");
+                            tmpElement = (XmlElement)tmpNode;
+                            if (TryParseRevision(tmpElement.GetAttribute("FWVer"), out NowFWVer))
                             {
-                                tmpElement = (XmlElement)NodeVer;
-                                int TempFWVer;
-                                if (int.TryParse(tmpElement.GetAttribute("FWVer").Replace(".", ""), out TempFWVer))
+                                XmlNodeList XmlNodeListVer = xmlDDFProfile.SelectNodes("DeviceProfile/Product/Version");
+                                foreach (XmlNode NodeVer in XmlNodeListVer)
                                 {
-                                    if (TempFWVer > NowFWVer)
+                                    tmpElement = (XmlElement)NodeVer;
+                                    Version TempFWVer;
+                                    if (TryParseRevision(tmpElement.GetAttribute("FWVer"), out TempFWVer))
                                     {
-                                        tmpNode = NodeVer;
-                                        NowFWVer = TempFWVer;
+                                        if (TempFWVer > NowFWVer)
+                                        {
+                                            tmpNode = NodeVer;
+                                            NowFWVer = TempFWVer;
+                                        }
                                     }
                                 }
                             }
+                            ProdNode = tmpNode;
+
+                            tmpNode = ProdNode.SelectSingleNode("ProdIdent");
+                            tmpElement = (XmlElement)tmpNode;
+                            PC_Ori = tmpElement.GetAttribute("ProdClass");
+                            PS = tmpElement.GetAttribute("ProdSeries");
+                            PT_Ori = tmpElement.GetAttribute("ProdType");
+                            PG = tmpElement.GetAttribute("ProdGroup");
+
+                            tmpNode = ProdNode.SelectSingleNode("ProdDescr");
+                            tmpElement = (XmlElement)tmpNode;
+                            ProdFuncName = tmpElement.GetAttribute("ProdFuncName");
+                            // For each language listed under LangSupport, the "ENG" entry maps to the
+                            // plain ProdBriefName attribute. Every other language maps to
+                            // ProdBriefName_<Extend>. PB keeps the same order as Content, so the loop
+                            // further down can pair the two by index.
+                            for (int PBCount = 0; PBCount < Content.ChildNodes.Count; PBCount++)
+                            {
+                                TN = ((XmlElement)Content.ChildNodes[PBCount]).GetAttribute("Extend");
+                                if (TN == "ENG")
+                                    TN = "";
+                                else
+                                    TN = "_" + TN;
+                                PB[PBCount] = (tmpElement.GetAttribute("ProdBriefName" + TN));
+                            }
+
+                            tmpNode = ProdNode.SelectSingleNode("InstallLimit");
+                            tmpElement = (XmlElement)tmpNode;
+                            NT = tmpElement.GetAttribute("NodeType");
                         }
-                        ProdNode = tmpNode;
-
-                        tmpNode = ProdNode.SelectSingleNode("ProdIdent");
-                        tmpElement = (XmlElement)tmpNode;
-                        PC_Ori = tmpElement.GetAttribute("ProdClass");
-                        PS = tmpElement.GetAttribute("ProdSeries");
-                        PT_Ori = tmpElement.GetAttribute("ProdType");
-                        PG = tmpElement.GetAttribute("ProdGroup");
-
-                        tmpNode = ProdNode.SelectSingleNode("ProdDescr");
-                        tmpElement = (XmlElement)tmpNode;
-                        ProdFuncName = tmpElement.GetAttribute("ProdFuncName");
-                        // For each language listed under LangSupport, the "ENG" entry maps to the
-                        // plain ProdBriefName attribute. Every other language maps to
-                        // ProdBriefName_<Extend>. PB keeps the same order as Content, so the loop
-                        // further down can pair the two by index.
-                        for (int PBCount = 0; PBCount < Content.ChildNodes.Count; PBCount++)
+                        catch (NullReferenceException)
                         {
-                            TN = ((XmlElement)Content.ChildNodes[PBCount]).GetAttribute("Extend");
-                            if (TN == "ENG")
-                                TN = "";
-                            else
-                                TN = "_" + TN;
-                            PB[PBCount] = (tmpElement.GetAttribute("ProdBriefName" + TN));
+                            addErrorReport(DDFFileName, this.FindResource("ErrorReason2") as String);
+                            continue;
                         }
-
-                        tmpNode = ProdNode.SelectSingleNode("InstallLimit");
-                        tmpElement = (XmlElement)tmpNode;
-                        NT = tmpElement.GetAttribute("NodeType");
 
                         // Class, series, type and node type are required. The file is skipped
                         // before the catalog is touched, so a rejected file leaves no partial
@@ -606,7 +616,7 @@ namespace FENLATOR
                         }
 
                         // 寫入新圖檔
-                        string[] pathArray1 = Directory.GetFiles(Path.GetDirectoryName(importFileIndex[leftEligibleFileCount].ToString()), DDFFileName.Replace(".ddf", "_ProdIcon.*"), SearchOption.AllDirectories);
+                        string[] pathArray1 = Directory.GetFiles(Path.GetDirectoryName(importFileIndex[leftEligibleFileCount].ToString()), Path.GetFileNameWithoutExtension(DDFFileName) + "_ProdIcon.*", SearchOption.AllDirectories);
                         foreach (string pathArray1Single in pathArray1)
                         {
                             string eachProdIconPath = pathArray1Single;
@@ -616,7 +626,7 @@ namespace FENLATOR
                             File.Copy(eachProdIconPath, this.lorleriaStudioPath + @"\Image\ProdIcon\" + Path.GetFileName(eachProdIconPath));
                         }
 
-                        string[] pathArray2 = Directory.GetFiles(Path.GetDirectoryName(importFileIndex[leftEligibleFileCount].ToString()), DDFFileName.Replace(".ddf", "_ProdNetIcon.*"), SearchOption.AllDirectories);
+                        string[] pathArray2 = Directory.GetFiles(Path.GetDirectoryName(importFileIndex[leftEligibleFileCount].ToString()), Path.GetFileNameWithoutExtension(DDFFileName) + "_ProdNetIcon.*", SearchOption.AllDirectories);
                         foreach (string pathArray2Single in pathArray2)
                         {
                             string eachProdProNetIconPath = pathArray2Single;
@@ -626,7 +636,7 @@ namespace FENLATOR
                             File.Copy(eachProdProNetIconPath, this.lorleriaStudioPath + @"\Image\ProdNetIcon\" + Path.GetFileName(eachProdProNetIconPath));
                         }
 
-                        string[] pathArray3 = Directory.GetFiles(Path.GetDirectoryName(importFileIndex[leftEligibleFileCount].ToString()), DDFFileName.Replace(".ddf", "_ProdSimIcon.*"), SearchOption.AllDirectories);
+                        string[] pathArray3 = Directory.GetFiles(Path.GetDirectoryName(importFileIndex[leftEligibleFileCount].ToString()), Path.GetFileNameWithoutExtension(DDFFileName) + "_ProdSimIcon.*", SearchOption.AllDirectories);
                         foreach (string pathArray3Single in pathArray3)
                         {
                             string eachProdProSimIconPath = pathArray3Single;
@@ -824,6 +834,16 @@ namespace FENLATOR
             {
                 return "Error";
             }
+        }
+
+        /// <summary>
+        /// Reads a dotted revision such as "1.10.2" for a comparison part by part. A plain number
+        /// counts as the major part; a missing one (null) fails.
+        /// </summary>
+        private static bool TryParseRevision(String revision, out Version version)
+        {
+            version = null;
+            return revision != null && Version.TryParse(revision.Contains(".") ? revision : revision + ".0", out version);
         }
 
         /// <summary>
