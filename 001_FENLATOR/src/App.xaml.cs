@@ -31,12 +31,11 @@ namespace FENLATOR
         public void LoadLanguage(string selectedLang)
         {
             ResourceDictionary dict = null;
-            string Language = selectedLang;
 
             try
             {
                 // Any load failure, such as a missing culture file, falls back to en-US.
-                dict = Application.LoadComponent(new Uri(@"Culture\"  + Language + ".xaml", UriKind.Relative)) as ResourceDictionary;
+                dict = Application.LoadComponent(new Uri(@"Culture\" + selectedLang + ".xaml", UriKind.Relative)) as ResourceDictionary;
             }
             catch
             {

@@ -73,10 +73,10 @@ namespace FENLATOR
             Thread.Sleep(400);
 
             // Deny second instance
-            Process _processe = Process.GetCurrentProcess();
+            Process _currentProcess = Process.GetCurrentProcess();
             // The result includes this process itself, so a count above one means another copy
             // with the same name is already running.
-            Process[] _existProcess = Process.GetProcessesByName(_processe.ProcessName);
+            Process[] _existProcess = Process.GetProcessesByName(_currentProcess.ProcessName);
 
             if (_existProcess.Count() > 1)
             {
@@ -86,7 +86,7 @@ namespace FENLATOR
 
                 // Kill ends this process at once, without a normal shutdown, after the notice has
                 // been shown for three seconds.
-                _processe.Kill();
+                _currentProcess.Kill();
             }
 
 

@@ -61,7 +61,7 @@ namespace FENLATOR
                     ), System.Windows.Threading.DispatcherPriority.ContextIdle, null);
 
                     String tempDeviceDataPath;
-                    if (getTempDeviceDateDir(out tempDeviceDataPath) < 0) return -1;
+                    if (getTempDeviceDataDir(out tempDeviceDataPath) < 0) return -1;
 
                     // Only the first file's extension picks the branch, in any case. The dialog
                     // filter offers .ddf and .ddp as separate choices.
@@ -72,32 +72,29 @@ namespace FENLATOR
                         // 將檔案複製到tempDeviceDataPath
                         for (int index = 0; index < openFileDialog.FileNames.Length; index++)
                         {
-                            // The temp folder is recreated empty by getTempDeviceDateDir, so this
+                            // The temp folder is recreated empty by getTempDeviceDataDir, so this
                             // copy without overwrite only throws when two selected files share a
                             // name.
                             File.Copy(openFileDialog.FileNames[index], tempDeviceDataPath + "\\" + openFileDialog.SafeFileNames[index]);
 
                             // 複製ProdIcon
                             string[] pathArray1 = Directory.GetFiles(Path.GetDirectoryName(openFileDialog.FileNames[index]), Path.GetFileNameWithoutExtension(openFileDialog.SafeFileNames[index]) + "_ProdIcon.*", SearchOption.AllDirectories);
-                            foreach (string pathArray1Single in pathArray1)
+                            foreach (string sourceFileName in pathArray1)
                             {
-                                string sourceFileName = pathArray1Single;
                                 File.Copy(sourceFileName, tempDeviceDataPath + "\\" + Path.GetFileName(sourceFileName));
                             }
 
                             // 複製ProdNetIcon
                             string[] pathArray2 = Directory.GetFiles(Path.GetDirectoryName(openFileDialog.FileNames[index]), Path.GetFileNameWithoutExtension(openFileDialog.SafeFileNames[index]) + "_ProdNetIcon.*", SearchOption.AllDirectories);
-                            foreach (string pathArray2Single in pathArray2)
+                            foreach (string sourceFileName in pathArray2)
                             {
-                                string sourceFileName = pathArray2Single;
                                 File.Copy(sourceFileName, tempDeviceDataPath + "\\" + Path.GetFileName(sourceFileName));
                             }
 
                             // 複製ProdSimIcon
                             string[] pathArray3 = Directory.GetFiles(Path.GetDirectoryName(openFileDialog.FileNames[index]), Path.GetFileNameWithoutExtension(openFileDialog.SafeFileNames[index]) + "_ProdSimIcon.*", SearchOption.AllDirectories);
-                            foreach (string pathArray3Single in pathArray3)
+                            foreach (string sourceFileName in pathArray3)
                             {
-                                string sourceFileName = pathArray3Single;
                                 File.Copy(sourceFileName, tempDeviceDataPath + "\\" + Path.GetFileName(sourceFileName));
                             }
                         }
@@ -186,7 +183,7 @@ namespace FENLATOR
                 string[] ddfPathList = Directory.GetFiles(tempFolderPath, "*.ddf");
                 string[] lorleriaDDFpathList = new string[ddfPathList.Length];
 
-                ArrayList importFileIndex = new ArrayList();
+                ArrayList eligibleFilePaths = new ArrayList();
 
                 XmlDocument xmlDDFProfile = new XmlDocument();
                 XmlDocument xmlProdCatalog = new XmlDocument();
@@ -309,9 +306,7 @@ namespace FENLATOR
                         // The Revision attribute is read as a dotted version and compared part by
                         // part, so "1.10" is newer than "1.9". The installed file's revision is
                         // kept in NowFWVer for the comparison below.
-                        bool resultBool1 = TryParseRevision(((XmlElement)xmlDDFProfile.SelectSingleNode("DeviceProfile/File/Content/BuilderDescr"))?.GetAttribute("Revision"), out NowFWVer);   // read the file FW version
-
-                        if (!resultBool1)
+                        if (!TryParseRevision(((XmlElement)xmlDDFProfile.SelectSingleNode("DeviceProfile/File/Content/BuilderDescr"))?.GetAttribute("Revision"), out NowFWVer))   // read the file FW version
                         {
                             addErrorReport(DDFFileName, this.FindResource("ErrorReason4") as String);
                             continue;
@@ -322,14 +317,12 @@ namespace FENLATOR
                         {
                             xmlDDFProfile.LoadXml(originalXMLContent2);
                             Version NewFWVer;
-                            bool resultBool2 = TryParseRevision(((XmlElement)xmlDDFProfile.SelectSingleNode("DeviceProfile/File/Content/BuilderDescr"))?.GetAttribute("Revision"), out NewFWVer);
-
-                            if (resultBool2)
+                            if (TryParseRevision(((XmlElement)xmlDDFProfile.SelectSingleNode("DeviceProfile/File/Content/BuilderDescr"))?.GetAttribute("Revision"), out NewFWVer))
                             {
                                 // An equal revision still counts as eligible, so re-importing the
                                 // same version overwrites it.
                                 if (NewFWVer >= NowFWVer)
-                                    importFileIndex.Add(ddfPathList[DDFFileIndex]);
+                                    eligibleFilePaths.Add(ddfPathList[DDFFileIndex]);
                                 else
                                     addErrorReport(DDFFileName, this.FindResource("ErrorReason1") as String);
                             }
@@ -370,7 +363,7 @@ namespace FENLATOR
                             continue;
                         }
 
-                        importFileIndex.Add(ddfPathList[DDFFileIndex]);
+                        eligibleFilePaths.Add(ddfPathList[DDFFileIndex]);
                     }
                 }
 
@@ -384,16 +377,16 @@ namespace FENLATOR
                 ), System.Windows.Threading.DispatcherPriority.ContextIdle, null);
 
                 // Step 2: 替換DDF檔並複製圖檔
-                for (int leftEligibleFileCount = 0; leftEligibleFileCount < importFileIndex.Count; leftEligibleFileCount++)
+                for (int eligibleFileIndex = 0; eligibleFileIndex < eligibleFilePaths.Count; eligibleFileIndex++)
                 {
-                    string DDFFileName = Path.GetFileName(importFileIndex[leftEligibleFileCount].ToString());
-                    lorleriaDDFpathList[leftEligibleFileCount] = this.lorleriaStudioPath + @"\DDF\" + DDFFileName;
+                    string DDFFileName = Path.GetFileName(eligibleFilePaths[eligibleFileIndex].ToString());
+                    lorleriaDDFpathList[eligibleFileIndex] = this.lorleriaStudioPath + @"\DDF\" + DDFFileName;
 
-                    if (importFileIndex[leftEligibleFileCount].ToString() != lorleriaDDFpathList[leftEligibleFileCount])
+                    if (eligibleFilePaths[eligibleFileIndex].ToString() != lorleriaDDFpathList[eligibleFileIndex])
                     {
                         xmlDDFProfile = new XmlDocument();
                         xmlDDFProfile.XmlResolver = null;
-                        String originalXMLContent = this.getOriginalXMLContent(importFileIndex[leftEligibleFileCount].ToString());
+                        String originalXMLContent = this.getOriginalXMLContent(eligibleFilePaths[eligibleFileIndex].ToString());
                         if (originalXMLContent != "Error")
                             xmlDDFProfile.LoadXml(originalXMLContent);
                         else
@@ -600,13 +593,13 @@ namespace FENLATOR
                         }
 
                         // 刪除原本DDF檔
-                        if (File.Exists(lorleriaDDFpathList[leftEligibleFileCount]))
+                        if (File.Exists(lorleriaDDFpathList[eligibleFileIndex]))
                         {
-                            File.Delete(lorleriaDDFpathList[leftEligibleFileCount]);
+                            File.Delete(lorleriaDDFpathList[eligibleFileIndex]);
                         }
 
                         // 寫入新DDF檔
-                        File.Copy(importFileIndex[leftEligibleFileCount].ToString(), lorleriaDDFpathList[leftEligibleFileCount]);
+                        File.Copy(eligibleFilePaths[eligibleFileIndex].ToString(), lorleriaDDFpathList[eligibleFileIndex]);
                         // The catalog is saved after every imported file. A failure later in the
                         // loop leaves the earlier imports recorded, unless the outer catch
                         // restores the backup.
@@ -616,35 +609,32 @@ namespace FENLATOR
                         }
 
                         // 寫入新圖檔
-                        string[] pathArray1 = Directory.GetFiles(Path.GetDirectoryName(importFileIndex[leftEligibleFileCount].ToString()), Path.GetFileNameWithoutExtension(DDFFileName) + "_ProdIcon.*", SearchOption.AllDirectories);
-                        foreach (string pathArray1Single in pathArray1)
+                        string[] pathArray1 = Directory.GetFiles(Path.GetDirectoryName(eligibleFilePaths[eligibleFileIndex].ToString()), Path.GetFileNameWithoutExtension(DDFFileName) + "_ProdIcon.*", SearchOption.AllDirectories);
+                        foreach (string eachProdIconPath in pathArray1)
                         {
-                            string eachProdIconPath = pathArray1Single;
                             if (File.Exists(this.lorleriaStudioPath + @"\Image\ProdIcon\" + Path.GetFileName(eachProdIconPath)))
                                 File.Delete(this.lorleriaStudioPath + @"\Image\ProdIcon\" + Path.GetFileName(eachProdIconPath));
 
                             File.Copy(eachProdIconPath, this.lorleriaStudioPath + @"\Image\ProdIcon\" + Path.GetFileName(eachProdIconPath));
                         }
 
-                        string[] pathArray2 = Directory.GetFiles(Path.GetDirectoryName(importFileIndex[leftEligibleFileCount].ToString()), Path.GetFileNameWithoutExtension(DDFFileName) + "_ProdNetIcon.*", SearchOption.AllDirectories);
-                        foreach (string pathArray2Single in pathArray2)
+                        string[] pathArray2 = Directory.GetFiles(Path.GetDirectoryName(eligibleFilePaths[eligibleFileIndex].ToString()), Path.GetFileNameWithoutExtension(DDFFileName) + "_ProdNetIcon.*", SearchOption.AllDirectories);
+                        foreach (string eachProdNetIconPath in pathArray2)
                         {
-                            string eachProdProNetIconPath = pathArray2Single;
-                            if (File.Exists(this.lorleriaStudioPath + @"\Image\ProdNetIcon\" + Path.GetFileName(eachProdProNetIconPath)))
-                                File.Delete(this.lorleriaStudioPath + @"\Image\ProdNetIcon\" + Path.GetFileName(eachProdProNetIconPath));
+                            if (File.Exists(this.lorleriaStudioPath + @"\Image\ProdNetIcon\" + Path.GetFileName(eachProdNetIconPath)))
+                                File.Delete(this.lorleriaStudioPath + @"\Image\ProdNetIcon\" + Path.GetFileName(eachProdNetIconPath));
 
-                            File.Copy(eachProdProNetIconPath, this.lorleriaStudioPath + @"\Image\ProdNetIcon\" + Path.GetFileName(eachProdProNetIconPath));
+                            File.Copy(eachProdNetIconPath, this.lorleriaStudioPath + @"\Image\ProdNetIcon\" + Path.GetFileName(eachProdNetIconPath));
                         }
 
-                        string[] pathArray3 = Directory.GetFiles(Path.GetDirectoryName(importFileIndex[leftEligibleFileCount].ToString()), Path.GetFileNameWithoutExtension(DDFFileName) + "_ProdSimIcon.*", SearchOption.AllDirectories);
-                        foreach (string pathArray3Single in pathArray3)
+                        string[] pathArray3 = Directory.GetFiles(Path.GetDirectoryName(eligibleFilePaths[eligibleFileIndex].ToString()), Path.GetFileNameWithoutExtension(DDFFileName) + "_ProdSimIcon.*", SearchOption.AllDirectories);
+                        foreach (string eachProdSimIconPath in pathArray3)
                         {
-                            string eachProdProSimIconPath = pathArray3Single;
-                            if (File.Exists(this.lorleriaStudioPath + @"\Image\ProdSimIcon\" + Path.GetFileName(eachProdProSimIconPath)))
-                                File.Delete(this.lorleriaStudioPath + @"\Image\ProdSimIcon\" + Path.GetFileName(eachProdProSimIconPath));
+                            if (File.Exists(this.lorleriaStudioPath + @"\Image\ProdSimIcon\" + Path.GetFileName(eachProdSimIconPath)))
+                                File.Delete(this.lorleriaStudioPath + @"\Image\ProdSimIcon\" + Path.GetFileName(eachProdSimIconPath));
 
-                            File.Copy(eachProdProSimIconPath, this.lorleriaStudioPath + @"\Image\ProdSimIcon\" + Path.GetFileName(eachProdProSimIconPath));
-                        };
+                            File.Copy(eachProdSimIconPath, this.lorleriaStudioPath + @"\Image\ProdSimIcon\" + Path.GetFileName(eachProdSimIconPath));
+                        }
                     }
                 }
 
@@ -670,30 +660,26 @@ namespace FENLATOR
                         if (pathArray1.Length > 0)
                         {
                             //loop for each source path (if not exist, move directly)
-                            foreach (string pathArray2Single in pathArray2)
+                            foreach (string unitsourcePath in pathArray2)
                             {
-                                string unitsourcePath = pathArray2Single;
-
                                 bool isFolderExist = false;
 
                                 int sourceFolderVersion = int.Parse(Path.GetFileName(unitsourcePath).Substring(19).Replace(".", ""));
 
-                                // loop for each desination pathValue
-                                foreach (string pathArray1Single in pathArray1)
+                                // loop for each destination path
+                                foreach (string unitDestinationPath in pathArray1)
                                 {
-                                    string unitDesinationPath = pathArray1Single;
-
                                     // if there is a same name folder (same prefix)
-                                    if (Path.GetFileName(unitsourcePath).Substring(0, 19) == Path.GetFileName(unitDesinationPath).Substring(0, 19))
+                                    if (Path.GetFileName(unitsourcePath).Substring(0, 19) == Path.GetFileName(unitDestinationPath).Substring(0, 19))
                                     {
                                         isFolderExist = true;
 
-                                        int destinationFolderVersion = int.Parse(Path.GetFileName(unitDesinationPath).Substring(19).Replace(".", ""));
+                                        int destinationFolderVersion = int.Parse(Path.GetFileName(unitDestinationPath).Substring(19).Replace(".", ""));
 
                                         if (sourceFolderVersion >= destinationFolderVersion)
                                         {
                                             // Delete the older folder
-                                            Directory.Delete(unitDesinationPath, true);
+                                            Directory.Delete(unitDestinationPath, true);
                                             // The installed folder is searched recursively, but
                                             // replacements always go to the top of the library
                                             // path.
@@ -711,10 +697,8 @@ namespace FENLATOR
                         //else the file is not exist, move all directly
                         else
                         {
-                            foreach (string pathArray2Single in pathArray2)
+                            foreach (string unitsourcePath in pathArray2)
                             {
-                                string unitsourcePath = pathArray2Single;
-
                                 FileSystem.MoveDirectory(unitsourcePath, lorleriaStudioPath + @"\" + Path.GetFileName(unitsourcePath));
                             }
                         }
@@ -771,7 +755,7 @@ namespace FENLATOR
         /// Looks up the library path and recreates an empty TempDeviceData folder under the user's
         /// Templates folder. Whatever was left there from an earlier run is deleted.
         /// </summary>
-        private int getTempDeviceDateDir(out String tempDeviceDataPath)
+        private int getTempDeviceDataDir(out String tempDeviceDataPath)
         {
             try
             {
@@ -927,11 +911,10 @@ namespace FENLATOR
         private void LoadLanguage(String selectedLang)
         {
             ResourceDictionary selectedResourceDictionary = null;
-            String tmpVal = selectedLang;
 
             try
             {
-                selectedResourceDictionary = Application.LoadComponent(new Uri("Culture\\" + tmpVal + ".xaml", UriKind.Relative)) as ResourceDictionary;
+                selectedResourceDictionary = Application.LoadComponent(new Uri("Culture\\" + selectedLang + ".xaml", UriKind.Relative)) as ResourceDictionary;
             }
             catch
             {
