@@ -11,7 +11,7 @@ namespace Prj_DataTracer
     public partial class App : Application
     {
         /////************ Private Varibales ***********/////
-        static CulturesHelper cultruesHelper = null;
+        static CulturesHelper culturesHelper = null;
 
         /////************ Public Varibales ***********/////
         public static CulturesHelper CulturesHelper
@@ -20,11 +20,11 @@ namespace Prj_DataTracer
             {
                 // Returns null until Application_Startup has read the LanguageProvider resource,
                 // so readers must not run before startup.
-                return cultruesHelper;
+                return culturesHelper;
             }
             private set
             {
-                cultruesHelper = value;
+                culturesHelper = value;
             }
         }
 
@@ -41,7 +41,7 @@ namespace Prj_DataTracer
             try
             {
                 // get resource object from App.xaml as exact type, to get ObjectInstance
-                System.Windows.Data.ObjectDataProvider provider = (Current as App).Resources["LanguageProvider"] as System.Windows.Data.ObjectDataProvider;
+                System.Windows.Data.ObjectDataProvider provider = Current.Resources["LanguageProvider"] as System.Windows.Data.ObjectDataProvider;
 
                 // CulturesHelper has no parameterless constructor, and Language's constructor is
                 // internal, so the provider gets its constructor parameters here and creates it once.

@@ -145,16 +145,16 @@ namespace Prj_DataTracer.Model
                 // The bit, word and real lists are compared position by position, so the same
                 // addresses in another order count as different. For example {10, 20} against {20,
                 // 10} returns -1.
-                UInt32[][] array1 = { this.bitDevice, this.wordDevice, this.realDevice };
-                UInt32[][] array2 = { sampleParams.bitDevice, sampleParams.wordDevice, sampleParams.realDevice };
+                UInt32[][] thisDeviceLists = { this.bitDevice, this.wordDevice, this.realDevice };
+                UInt32[][] otherDeviceLists = { sampleParams.bitDevice, sampleParams.wordDevice, sampleParams.realDevice };
 
-                for (Int32 i = 0; i < array1.Length; i++)
+                for (Int32 i = 0; i < thisDeviceLists.Length; i++)
                 {
-                    UInt32[] curType1 = array1[i];
-                    UInt32[] curType2 = array2[i];
+                    UInt32[] thisDevices = thisDeviceLists[i];
+                    UInt32[] otherDevices = otherDeviceLists[i];
 
-                    for (Int32 j = 0; j < curType1.Length; j++)
-                        if (curType1[j] != curType2[j])
+                    for (Int32 j = 0; j < thisDevices.Length; j++)
+                        if (thisDevices[j] != otherDevices[j])
                             return (-1);
                 }
 
@@ -206,15 +206,15 @@ namespace Prj_DataTracer.Model
             {
                 if (value == TracerToDo.TracerToDo_Offline)
                 {
-                    Boolean bool1 = false, bool2 = false, bool3 = false, bool4 = false;
+                    Boolean onOffline = false, autoMode = false, oneTrigMode = false, contTrigMode = false;
 
-                    GetBtnIsPressedValues.Invoke(ref bool1, ref bool2, ref bool3, ref bool4);
+                    GetBtnIsPressedValues.Invoke(ref onOffline, ref autoMode, ref oneTrigMode, ref contTrigMode);
 
-                    if (bool2)
+                    if (autoMode)
                         AutoModeUIBehavior.Invoke();
-                    if (bool3)
+                    if (oneTrigMode)
                         OneShotTriggerUIBehavior.Invoke();
-                    if (bool4)
+                    if (contTrigMode)
                         ContTriggerUIBehavior.Invoke();
 
                     OnOfflineUIBehavior.Invoke();
@@ -227,15 +227,15 @@ namespace Prj_DataTracer.Model
                 {
                     SwitchStateTo(DataTracerProtocol.TracerActionOrState.ActSt_Stop);
 
-                    Boolean bool1 = false, bool2 = false, bool3 = false, bool4 = false;
+                    Boolean onOffline = false, autoMode = false, oneTrigMode = false, contTrigMode = false;
 
-                    GetBtnIsPressedValues.Invoke(ref bool1, ref bool2, ref bool3, ref bool4);
+                    GetBtnIsPressedValues.Invoke(ref onOffline, ref autoMode, ref oneTrigMode, ref contTrigMode);
 
-                    if (bool2)
+                    if (autoMode)
                         AutoModeUIBehavior.Invoke();
-                    if (bool3)
+                    if (oneTrigMode)
                         OneShotTriggerUIBehavior.Invoke();
-                    if (bool4)
+                    if (contTrigMode)
                         ContTriggerUIBehavior.Invoke();
                 }
 
@@ -391,9 +391,7 @@ namespace Prj_DataTracer.Model
         /// </summary>
         public String GetCompositeSymbolName(Int32 sampleSrcNo, String symbolName)
         {
-            String compositeSymbol = "SampleSrc_" + sampleSrcNo.ToString();
-
-            return (compositeSymbol);
+            return ("SampleSrc_" + sampleSrcNo.ToString());
         }
 
         /// <summary>
@@ -472,16 +470,16 @@ namespace Prj_DataTracer.Model
             DataTracerProtocol dataTracerProtocol = new DataTracerProtocol();
             // Each request opens its own communication manager and closes it after one request and
             // reply. The same pattern is used by every controller call in this class.
-            Byte[] btArray = dataTracerProtocol.GenFunc42xxAct8000ReqPacket(DataTracerProtocol.TracerActionOrState.Act_GetTracerState);
+            Byte[] reqPacket = dataTracerProtocol.GenFunc42xxAct8000ReqPacket(DataTracerProtocol.TracerActionOrState.Act_GetTracerState);
             ScopeComMgr comMgr = GetComMgr();
 
-            comMgr.SendReq(btArray);
+            comMgr.SendReq(reqPacket);
 
-            Byte[] btArray2 = comMgr.GetResp();
+            Byte[] responsePacket = comMgr.GetResp();
 
             comMgr.Close();
 
-            return (dataTracerProtocol.ParseFunc42xxAct8000Resp(btArray2));
+            return (dataTracerProtocol.ParseFunc42xxAct8000Resp(responsePacket));
         }
 
         private ScopeComMgr GetComMgr()
@@ -507,16 +505,16 @@ namespace Prj_DataTracer.Model
         public void SwitchStateTo(DataTracerProtocol.TracerActionOrState toState)
         {
             DataTracerProtocol dataTracerProtocol = new DataTracerProtocol();
-            Byte[] btArray = dataTracerProtocol.GenFunc42xxAct8000ReqPacket(toState);
+            Byte[] reqPacket = dataTracerProtocol.GenFunc42xxAct8000ReqPacket(toState);
             ScopeComMgr comMgr = GetComMgr();
 
-            comMgr.SendReq(btArray);
+            comMgr.SendReq(reqPacket);
 
-            Byte[] btArray2 = comMgr.GetResp();
+            Byte[] responsePacket = comMgr.GetResp();
 
             comMgr.Close();
 
-            dataTracerProtocol.ParseFunc42xxAct8000Resp(btArray2);
+            dataTracerProtocol.ParseFunc42xxAct8000Resp(responsePacket);
         }
 
         /// <summary>
@@ -547,7 +545,7 @@ namespace Prj_DataTracer.Model
                     throw apex;
             }
 
-            ShowMessage.Invoke(App.CulturesHelper.GetString(((ScopeDTracerLangMsgKey)15).ToString()));
+            ShowMessage.Invoke(App.CulturesHelper.GetString(ScopeDTracerLangMsgKey.Msg_DownloadSampleParamsSuccessfully.ToString()));
         }
 
         /// <summary>
@@ -565,16 +563,16 @@ namespace Prj_DataTracer.Model
                 realDevices = new UInt32[0];
 
             DataTracerProtocol dataTracerProtocol = new DataTracerProtocol();
-            Byte[] btArray = dataTracerProtocol.GenFunc42xxAct8001ReqPacket(bitDevices, wordDevices, realDevices);
+            Byte[] reqPacket = dataTracerProtocol.GenFunc42xxAct8001ReqPacket(bitDevices, wordDevices, realDevices);
             ScopeComMgr comMgr = GetComMgr();
 
-            comMgr.SendReq(btArray);
+            comMgr.SendReq(reqPacket);
 
-            Byte[] btArray2 = comMgr.GetResp();
+            Byte[] responsePacket = comMgr.GetResp();
 
             comMgr.Close();
 
-            dataTracerProtocol.ParseFunc42xxAct8001Resp(btArray2);
+            dataTracerProtocol.ParseFunc42xxAct8001Resp(responsePacket);
         }
 
         private void DownloadSampleParam(TracerSamplingConfig samplingConfig)
@@ -584,16 +582,16 @@ namespace Prj_DataTracer.Model
                 return;
 
             DataTracerProtocol dataTracerProtocol = new DataTracerProtocol();
-            Byte[] btArray = dataTracerProtocol.GenFunc42xxAct8002ReqPacket(samplingConfig);
+            Byte[] reqPacket = dataTracerProtocol.GenFunc42xxAct8002ReqPacket(samplingConfig);
             ScopeComMgr comMgr = GetComMgr();
 
-            comMgr.SendReq(btArray);
+            comMgr.SendReq(reqPacket);
 
-            Byte[] btArray2 = comMgr.GetResp();
+            Byte[] responsePacket = comMgr.GetResp();
 
             comMgr.Close();
 
-            dataTracerProtocol.ParseFunc42xxAct8002Resp(btArray2);
+            dataTracerProtocol.ParseFunc42xxAct8002Resp(responsePacket);
         }
 
         private void PrintByteArrayInHex(String byteArrName, Byte[] b)
@@ -610,16 +608,16 @@ namespace Prj_DataTracer.Model
             try
             {
                 DataTracerProtocol dataTracerProtocol = new DataTracerProtocol();
-                Byte[] btArray = dataTracerProtocol.GenFunc42xxAct8003ReqPacket();
+                Byte[] reqPacket = dataTracerProtocol.GenFunc42xxAct8003ReqPacket();
                 ScopeComMgr comMgr = GetComMgr();
 
-                comMgr.SendReq(btArray);
+                comMgr.SendReq(reqPacket);
 
-                Byte[] btArray2 = comMgr.GetResp();
+                Byte[] responsePacket = comMgr.GetResp();
 
                 comMgr.Close();
 
-                dataTracerProtocol.ParseFunc42xxAct8003Resp(btArray2, ref bitDevices, ref wordDevices, ref realDevices);
+                dataTracerProtocol.ParseFunc42xxAct8003Resp(responsePacket, ref bitDevices, ref wordDevices, ref realDevices);
             }
             catch (Exception)
             {
@@ -635,16 +633,16 @@ namespace Prj_DataTracer.Model
             try
             {
                 DataTracerProtocol dataTracerProtocol = new DataTracerProtocol();
-                Byte[] btArray = dataTracerProtocol.GenFunc42xxAct8004ReqPacket();
+                Byte[] reqPacket = dataTracerProtocol.GenFunc42xxAct8004ReqPacket();
                 ScopeComMgr comMgr = GetComMgr();
 
-                comMgr.SendReq(btArray);
+                comMgr.SendReq(reqPacket);
 
-                Byte[] btArray2 = comMgr.GetResp();
+                Byte[] responsePacket = comMgr.GetResp();
 
                 comMgr.Close();
 
-                this.sampleConfig = dataTracerProtocol.ParseFunc42xxAct8004Resp(btArray2);
+                this.sampleConfig = dataTracerProtocol.ParseFunc42xxAct8004Resp(responsePacket);
 
                 return (this.sampleConfig);
             }
@@ -669,7 +667,7 @@ namespace Prj_DataTracer.Model
             foreach (KeyValuePair<String, ScopeDevice> itorMap in pairList_ScopeDevice)
             {
                 DataTracerProtocol dataTracerProtocol = new DataTracerProtocol();
-                Byte[] btArray = dataTracerProtocol.GenFunc42xxAct8005ReqPacket((UInt16)itorMap.Value.DeviceInfo.DeviceIndex);
+                Byte[] reqPacket = dataTracerProtocol.GenFunc42xxAct8005ReqPacket((UInt16)itorMap.Value.DeviceInfo.DeviceIndex);
                 ScopeComMgr comMgr = GetComMgr();
 
                 try
@@ -682,21 +680,21 @@ namespace Prj_DataTracer.Model
 
                     while (needPollMore)
                     {
-                        comMgr.SendReq(btArray);
+                        comMgr.SendReq(reqPacket);
 
-                        Byte[] btArray2 = comMgr.GetResp();
+                        Byte[] responsePacket = comMgr.GetResp();
 
                         // The manager is closed after every reply inside the loop, and SendReq is
                         // called on it again for the next batch.
                         comMgr.Close();
 
                         DeviceInfo.DeviceDataType dataType = itorMap.Value.DeviceInfo.DataType;
-                        Boolean[] valueArray1 = null;
-                        Int32[] valueArray2 = null;
-                        Single[] valueArray3 = null;
+                        Boolean[] bitRecords = null;
+                        Int32[] wordRecords = null;
+                        Single[] realRecords = null;
                         Int32 remainingNum = 0;
 
-                        sampleCount += dataTracerProtocol.ParseFunc42xxAct8005Resp(btArray2, dataType, ref valueArray1, ref valueArray2, ref valueArray3, ref remainingNum);
+                        sampleCount += dataTracerProtocol.ParseFunc42xxAct8005Resp(responsePacket, dataType, ref bitRecords, ref wordRecords, ref realRecords, ref remainingNum);
 
                         needPollMore = (remainingNum > 0);
 
@@ -704,11 +702,11 @@ namespace Prj_DataTracer.Model
 
                         if (dataType == DeviceInfo.DeviceDataType.Type_Bit)
                         {
-                            if (valueArray1 == null)
+                            if (bitRecords == null)
                                 throw (new Exception("bR"));
                             else
                             {
-                                foreach (Boolean it in valueArray1)
+                                foreach (Boolean it in bitRecords)
                                 {
                                     // Bool samples are plotted as 1 or 0.
                                     channel.AddOneDot(it ? 1 : 0);
@@ -717,11 +715,11 @@ namespace Prj_DataTracer.Model
                         } // eof if
                         else if (dataType == DeviceInfo.DeviceDataType.Type_Word || dataType == DeviceInfo.DeviceDataType.Type_DWord)
                         {
-                            if (valueArray2 == null)
+                            if (wordRecords == null)
                                 throw (new Exception("wR"));
                             else
                             {
-                                foreach (Int32 it in valueArray2)
+                                foreach (Int32 it in wordRecords)
                                 {
                                     channel.AddOneDot(it);
                                 } // eof forewach
@@ -729,15 +727,13 @@ namespace Prj_DataTracer.Model
                         } // eof if
                         else if (dataType == DeviceInfo.DeviceDataType.Type_Real)
                         {
-                            if (valueArray3 == null)
+                            if (realRecords == null)
                                 throw (new Exception("rR"));
                             else
                             {
-                                foreach (Single it in valueArray3)
+                                foreach (Single it in realRecords)
                                 {
-                                    Single value = it;
-
-                                    channel.AddOneDot(value);
+                                    channel.AddOneDot(it);
                                 } // eof foreach
                             } // eof if...else...
                         } // eof if
@@ -757,7 +753,7 @@ namespace Prj_DataTracer.Model
 
             // The parent channel is looked up without a null check, so it must exist whenever
             // DeviceMap is non-empty.
-            ScopeChannel parentChannel = FindChannel("ParentChannel");
+            ScopeChannel parentChannel = FindChannel(ScopeChannelMgr.ParentChannelName);
 
             for (Int32 i = 0; i < sampleCount; i++)
             {
@@ -804,16 +800,16 @@ namespace Prj_DataTracer.Model
         public DateTime UploadCurrentTriggeredTime()
         {
             DataTracerProtocol dataTracerProtocol = new DataTracerProtocol();
-            Byte[] btArray = dataTracerProtocol.GenFunc42xxAct8006ReqPacket();
+            Byte[] reqPacket = dataTracerProtocol.GenFunc42xxAct8006ReqPacket();
             ScopeComMgr comMgr = GetComMgr();
 
-            comMgr.SendReq(btArray);
+            comMgr.SendReq(reqPacket);
 
-            Byte[] btArray2 = comMgr.GetResp();
+            Byte[] responsePacket = comMgr.GetResp();
 
             comMgr.Close();
 
-            return (dataTracerProtocol.ParseFunc42xxAct8006Resp(btArray2));
+            return (dataTracerProtocol.ParseFunc42xxAct8006Resp(responsePacket));
         }
 
         /// <summary>
@@ -824,16 +820,16 @@ namespace Prj_DataTracer.Model
         public void UploadDeviceValueForAutoMode(ref Boolean[] bitRecords, ref Int32[] wordRecords, ref Single[] realRecords)
         {
             DataTracerProtocol dataTracerProtocol = new DataTracerProtocol();
-            Byte[] btArray = dataTracerProtocol.GenFunc42xxAct8007ReqPacket();
+            Byte[] reqPacket = dataTracerProtocol.GenFunc42xxAct8007ReqPacket();
             ScopeComMgr comMgr = GetComMgr();
 
-            comMgr.SendReq(btArray);
+            comMgr.SendReq(reqPacket);
 
-            Byte[] btArray2 = comMgr.GetResp();
+            Byte[] responsePacket = comMgr.GetResp();
 
             comMgr.Close();
 
-            dataTracerProtocol.ParseFunc42xxAct8007Resp(btArray2, ref bitRecords, ref wordRecords, ref realRecords);
+            dataTracerProtocol.ParseFunc42xxAct8007Resp(responsePacket, ref bitRecords, ref wordRecords, ref realRecords);
 
             var pairList_ScopeDevice = DeviceMap
                                         .Cast<DictionaryEntry>()
@@ -858,9 +854,7 @@ namespace Prj_DataTracer.Model
             {
                 foreach (Int32 it in wordRecords)
                 {
-                    ScopeDevice device = sortedScopeDeviceList[deviceIndex++];
-
-                    device.Channel.AddOneDot(it);
+                    sortedScopeDeviceList[deviceIndex++].Channel.AddOneDot(it);
                 } // eof foreach
             } // eof if
 
@@ -868,13 +862,11 @@ namespace Prj_DataTracer.Model
             {
                 foreach (Single it in realRecords)
                 {
-                    Single value = it;
-
-                    sortedScopeDeviceList[deviceIndex++].Channel.AddOneDot(value);
+                    sortedScopeDeviceList[deviceIndex++].Channel.AddOneDot(it);
                 } // eof foreach
             } // eof if
 
-            ScopeChannel parentChannel = FindChannel("ParentChannel");
+            ScopeChannel parentChannel = FindChannel(ScopeChannelMgr.ParentChannelName);
 
             if (parentChannel != null)
                 parentChannel.AddOneDot(0); // add one time-point for control x-axis
@@ -934,11 +926,11 @@ namespace Prj_DataTracer.Model
                             // An empty device list on the controller leaves the page untouched and
                             // still moves to Stop.
                             if (bHasDevices == false)
-                                MessageBox.Show(App.CulturesHelper.GetString(((ScopeDTracerLangMsgKey)17).ToString()));
+                                MessageBox.Show(App.CulturesHelper.GetString(ScopeDTracerLangMsgKey.Msg_PLCNotConfigureSampleParams.ToString()));
                             else
                             {
                                 UpdateSampleParamPage.Invoke(bitDevices, wordDevices, realDevices, config);
-                                ShowMessage.Invoke(App.CulturesHelper.GetString(((ScopeDTracerLangMsgKey)16).ToString()));
+                                ShowMessage.Invoke(App.CulturesHelper.GetString(ScopeDTracerLangMsgKey.Msg_UploadSampleParamsSuccessfully.ToString()));
                             }
 
                             // switch to stop mode.
@@ -994,7 +986,7 @@ namespace Prj_DataTracer.Model
                             // update measurement values
                             UpdateMeasurementValues.Invoke();
 
-                            ScopeChannel parentChannel = FindChannel("ParentChannel");
+                            ScopeChannel parentChannel = FindChannel(ScopeChannelMgr.ParentChannelName);
 
                             // Once the parent channel is at capacity, one point is dropped from
                             // every channel per tick, so the auto-mode plot scrolls at a fixed
@@ -1003,9 +995,7 @@ namespace Prj_DataTracer.Model
                             {
                                 for (Int32 i = 0; i < this.mgr.Pool.Count; i++)
                                 {
-                                    ScopeChannel channel = this.mgr.Pool[i];
-
-                                    channel.PopOnePoint();
+                                    this.mgr.Pool[i].PopOnePoint();
                                 }
                             }
                             break;
@@ -1077,8 +1067,8 @@ namespace Prj_DataTracer.Model
                 if (bHasDevices == false)
                 {
                     var msgBoxRet = MessageBox.Show(
-                        App.CulturesHelper.GetString(((ScopeDTracerLangMsgKey)22).ToString()),
-                        App.CulturesHelper.GetString(((ScopeDTracerLangMsgKey)19).ToString()),
+                        App.CulturesHelper.GetString(ScopeDTracerLangMsgKey.Msg_ConfirmDownloadConfigForPLCNotConfigured.ToString()),
+                        App.CulturesHelper.GetString(ScopeDTracerLangMsgKey.Msg_Confirmation.ToString()),
                         MessageBoxButton.OKCancel);
 
                     if (msgBoxRet == MessageBoxResult.OK)
@@ -1102,15 +1092,15 @@ namespace Prj_DataTracer.Model
                 }
                 else
                 {
-                    UInt32[] bitDevices1 = null, wordDevices1 = null, realDevices1 = null;
-                    TracerSamplingConfig sampleConfig1 = null;
+                    UInt32[] pageBitDevices = null, pageWordDevices = null, pageRealDevices = null;
+                    TracerSamplingConfig pageSampleConfig = null;
 
                     try
                     {
                         // The page's values are read here only for comparison. If reading them
                         // fails, they stay null and the comparison reports a difference.
-                        GetDeviceAddr.Invoke(ref bitDevices1, ref wordDevices1, ref realDevices1);
-                        sampleConfig1 = GetSamplingConfig.Invoke();
+                        GetDeviceAddr.Invoke(ref pageBitDevices, ref pageWordDevices, ref pageRealDevices);
+                        pageSampleConfig = GetSamplingConfig.Invoke();
                     }
                     catch (Exception ex)
                     {
@@ -1121,18 +1111,18 @@ namespace Prj_DataTracer.Model
                     // null makes the config check pass.
                     if (state == DataTracerProtocol.TracerActionOrState.ActSt_AutoModeRun) // at auto mode.
                     {
-                        sampleConfig1 = null;
+                        pageSampleConfig = null;
                         sampleConfig = null; // ignore checking sample config. no matter what the trigger state is.
                     }
 
-                    SampleParams localSampleParams = new SampleParams(bitDevices, wordDevices, realDevices, sampleConfig);
-                    SampleParams planSampleParams = new SampleParams(bitDevices1, wordDevices1, realDevices1, sampleConfig1);
+                    SampleParams plcSampleParams = new SampleParams(bitDevices, wordDevices, realDevices, sampleConfig);
+                    SampleParams pageSampleParams = new SampleParams(pageBitDevices, pageWordDevices, pageRealDevices, pageSampleConfig);
 
-                    if (localSampleParams.CompareTo(planSampleParams) != 0)
+                    if (plcSampleParams.CompareTo(pageSampleParams) != 0)
                     {
                         var msgBoxRet = MessageBox.Show(
-                            App.CulturesHelper.GetString(((ScopeDTracerLangMsgKey)24).ToString()),
-                            App.CulturesHelper.GetString(((ScopeDTracerLangMsgKey)19).ToString()),
+                            App.CulturesHelper.GetString(ScopeDTracerLangMsgKey.Msg_ConfirmUploadPLCConfigForDifferentConfigs.ToString()),
+                            App.CulturesHelper.GetString(ScopeDTracerLangMsgKey.Msg_Confirmation.ToString()),
                             MessageBoxButton.OKCancel);
 
                         if (msgBoxRet == MessageBoxResult.OK)
@@ -1183,18 +1173,18 @@ namespace Prj_DataTracer.Model
         {
             #region Check whether config is valid.
 
-            UInt32[] bitDevices1 = null, wordDevices1 = null, realDevices1 = null;
+            UInt32[] bitDevices = null, wordDevices = null, realDevices = null;
 
-            UploadDeviceAddr(ref bitDevices1, ref wordDevices1, ref realDevices1);
+            UploadDeviceAddr(ref bitDevices, ref wordDevices, ref realDevices);
 
-            TracerSamplingConfig sampleConfig2 = UploadSampleParam();
-            Boolean bHasDevices = (bitDevices1 != null && bitDevices1.Length != 0) || (wordDevices1 != null && wordDevices1.Length != 0) || (realDevices1 != null && realDevices1.Length != 0);
+            TracerSamplingConfig sampleConfig = UploadSampleParam();
+            Boolean bHasDevices = (bitDevices != null && bitDevices.Length != 0) || (wordDevices != null && wordDevices.Length != 0) || (realDevices != null && realDevices.Length != 0);
 
             if (bHasDevices == false)
             {
                 var msgBoxRet = MessageBox.Show(
-                    App.CulturesHelper.GetString(((ScopeDTracerLangMsgKey)22).ToString()),
-                    App.CulturesHelper.GetString(((ScopeDTracerLangMsgKey)19).ToString()),
+                    App.CulturesHelper.GetString(ScopeDTracerLangMsgKey.Msg_ConfirmDownloadConfigForPLCNotConfigured.ToString()),
+                    App.CulturesHelper.GetString(ScopeDTracerLangMsgKey.Msg_Confirmation.ToString()),
                     MessageBoxButton.OKCancel);
 
                 if (msgBoxRet == MessageBoxResult.OK)
@@ -1203,8 +1193,8 @@ namespace Prj_DataTracer.Model
 
                     // Compare below with what the controller holds now, not with the empty lists
                     // read before the download.
-                    UploadDeviceAddr(ref bitDevices1, ref wordDevices1, ref realDevices1);
-                    sampleConfig2 = UploadSampleParam();
+                    UploadDeviceAddr(ref bitDevices, ref wordDevices, ref realDevices);
+                    sampleConfig = UploadSampleParam();
                 }
                 else
                 {
@@ -1213,14 +1203,14 @@ namespace Prj_DataTracer.Model
                 }
             }
 
-            UInt32[] bitDevices2 = null, wordDevices2 = null, realDevices2 = null;
-            TracerSamplingConfig sampleConfig3 = null;
+            UInt32[] pageBitDevices = null, pageWordDevices = null, pageRealDevices = null;
+            TracerSamplingConfig pageSampleConfig = null;
 
             // If reading the page fails, the nulls are compared as empty lists and a null config.
             try
             {
-                GetDeviceAddr.Invoke(ref bitDevices2, ref wordDevices2, ref realDevices2);
-                sampleConfig3 = GetSamplingConfig.Invoke();
+                GetDeviceAddr.Invoke(ref pageBitDevices, ref pageWordDevices, ref pageRealDevices);
+                pageSampleConfig = GetSamplingConfig.Invoke();
             }
             catch (Exception)
             {
@@ -1231,22 +1221,22 @@ namespace Prj_DataTracer.Model
 
             if (toToDo == TracerToDo.TracerToDo_AutoMode)
             {
-                sampleConfig3 = null;
-                sampleConfig2 = null; // No need to check and enforce to modify sampleConfig, Because in auto mode, sample count and post time is not needed any longer.
+                pageSampleConfig = null;
+                sampleConfig = null; // No need to check and enforce to modify sampleConfig, Because in auto mode, sample count and post time is not needed any longer.
             }
 
-            SampleParams localSampleParams = new SampleParams(bitDevices1, wordDevices1, realDevices1, sampleConfig2);
-            SampleParams planSampleParams = new SampleParams(bitDevices2, wordDevices2, realDevices2, sampleConfig3);
+            SampleParams plcSampleParams = new SampleParams(bitDevices, wordDevices, realDevices, sampleConfig);
+            SampleParams pageSampleParams = new SampleParams(pageBitDevices, pageWordDevices, pageRealDevices, pageSampleConfig);
 
-            if (localSampleParams.CompareTo(planSampleParams) != 0)
+            if (plcSampleParams.CompareTo(pageSampleParams) != 0)
             {
                 var msgBoxRet = MessageBox.Show(
-                    App.CulturesHelper.GetString(((ScopeDTracerLangMsgKey)24).ToString()),
-                    App.CulturesHelper.GetString(((ScopeDTracerLangMsgKey)19).ToString()),
+                    App.CulturesHelper.GetString(ScopeDTracerLangMsgKey.Msg_ConfirmUploadPLCConfigForDifferentConfigs.ToString()),
+                    App.CulturesHelper.GetString(ScopeDTracerLangMsgKey.Msg_Confirmation.ToString()),
                     MessageBoxButton.OKCancel);
 
                 if (msgBoxRet == MessageBoxResult.OK) // 编辑载入
-                    UpdateSampleParamPage.Invoke(bitDevices1, wordDevices1, realDevices1, sampleConfig2);
+                    UpdateSampleParamPage.Invoke(bitDevices, wordDevices, realDevices, sampleConfig);
                 else
                 {
                     ToDo = TracerToDo.TracerToDo_Stop;
@@ -1321,7 +1311,7 @@ namespace Prj_DataTracer.Model
                         if (cols[2].Trim().Length == 0)
                             throw (new Exception("Addr was not allocated."));
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         bPassed = false;
                     }
@@ -1335,7 +1325,7 @@ namespace Prj_DataTracer.Model
                     this.configFromISP.DeviceTable.Add(new DeviceTableData(cols[1], cols[2], cols[3], cols[5], bAutoAlloc));
                 } // eof foreach
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 throw new ScopeApException(ScopeDTracerLangMsgKey.CFG_DATATRACER_CONFIG_FILE_INVALID, new String[0]);
             }

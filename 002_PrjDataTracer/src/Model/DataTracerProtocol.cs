@@ -130,10 +130,7 @@ namespace Prj_DataTracer.Model
             TracerRespErrorHandling(connChkCode, slaveID, functionCode, actTypeOrExceptionCode);
 
             // 4. returned value
-            ushort retValue = comm.ReverseBytes(brResp.ReadUInt16());
-
-            // returning..
-            return (TracerActionOrState)retValue;
+            return (TracerActionOrState)comm.ReverseBytes(brResp.ReadUInt16());
         }
         #endregion
 
@@ -236,7 +233,7 @@ namespace Prj_DataTracer.Model
             bwReq.Write(comm.ReverseBytes((ushort)0x8002));
             // 3. Length (0x0010)
             ushort length = 0x10;
-            bwReq.Write(comm.ReverseBytes((ushort)length));
+            bwReq.Write(comm.ReverseBytes(length));
 
             // 4. Trigger Position
             bwReq.Write(comm.ReverseBytes(samplingConfig.TriggerPosition));
@@ -246,23 +243,23 @@ namespace Prj_DataTracer.Model
             bwReq.Write(comm.ReverseBytes(samplingConfig.RegisterIndex));
 
             // 7. Trigger Condition
-            DeviceInfo.DeviceDataType dev = samplingConfig.TriggerCondition.HighByte;
+            DeviceInfo.DeviceDataType dataType = samplingConfig.TriggerCondition.HighByte;
             // High byte holds the device data type and low byte holds the condition or compare op.
             // For example, type 2 with op 3 gives 0x0203.
-            ushort intDev = (ushort)(((ushort)dev)<<8 | (ushort)samplingConfig.TriggerCondition.LowByte);
-            bwReq.Write(comm.ReverseBytes((ushort)intDev));
+            ushort triggerConditionWord = (ushort)(((ushort)dataType)<<8 | samplingConfig.TriggerCondition.LowByte);
+            bwReq.Write(comm.ReverseBytes(triggerConditionWord));
 
             // The integer encoding is the default. It also covers Bit and any other type, so both
             // value words are still written.
             byte[] word1 = BitConverter.GetBytes((Int32)samplingConfig.TriggerCondition.Word1);
             byte[] word2 = BitConverter.GetBytes((Int32)samplingConfig.TriggerCondition.Word2);
 
-            if (dev == DeviceInfo.DeviceDataType.Type_Word || dev == DeviceInfo.DeviceDataType.Type_DWord)
+            if (dataType == DeviceInfo.DeviceDataType.Type_Word || dataType == DeviceInfo.DeviceDataType.Type_DWord)
             {
                 word1 = BitConverter.GetBytes((Int32)samplingConfig.TriggerCondition.Word1);
                 word2 = BitConverter.GetBytes((Int32)samplingConfig.TriggerCondition.Word2);
             }
-            else if (dev == DeviceInfo.DeviceDataType.Type_Real)
+            else if (dataType == DeviceInfo.DeviceDataType.Type_Real)
             {
                 // For Real, the IEEE single-precision bit pattern is sent as a raw uint32, not the
                 // numeric value.
@@ -324,7 +321,7 @@ namespace Prj_DataTracer.Model
             bwReq.Write(comm.ReverseBytes((ushort)0x8003));
             // 3. Length (0x0000)
             ushort length = 0x0000;
-            bwReq.Write(comm.ReverseBytes((ushort)length));
+            bwReq.Write(comm.ReverseBytes(length));
 
 
             // 5. CRC
@@ -402,7 +399,7 @@ namespace Prj_DataTracer.Model
             bwReq.Write(comm.ReverseBytes((ushort)0x8004));
             // 3. Length (0x0000)
             ushort length = 0x0000;
-            bwReq.Write(comm.ReverseBytes((ushort)length));
+            bwReq.Write(comm.ReverseBytes(length));
 
 
             // 5. CRC
@@ -448,21 +445,21 @@ namespace Prj_DataTracer.Model
             // 7. Trigger Register.
             res.RegisterIndex = comm.ReverseBytes(brResp.ReadUInt16());
 
-            ushort intAlertType = comm.ReverseBytes(brResp.ReadUInt16());
+            ushort triggerConditionWord = comm.ReverseBytes(brResp.ReadUInt16());
             // High byte is the data type and low byte is the condition or compare op, the same
             // packing GenFunc42xxAct8002ReqPacket uses.
-            DeviceInfo.DeviceDataType dType = (DeviceInfo.DeviceDataType)(intAlertType >> 8);
+            DeviceInfo.DeviceDataType dType = (DeviceInfo.DeviceDataType)(triggerConditionWord >> 8);
             if (dType == DeviceInfo.DeviceDataType.Type_Bit)
             {
                 // Bit type
-                TracerTriggerCondition.BitTypeCondition bitCondition = (TracerTriggerCondition.BitTypeCondition)(intAlertType & 255);
+                TracerTriggerCondition.BitTypeCondition bitCondition = (TracerTriggerCondition.BitTypeCondition)(triggerConditionWord & 255);
                 // For a Bit condition the two value words are not read, so they are left in the
                 // stream.
                 res.TriggerCondition.SetBitTypeCondition(bitCondition);
             }
             else // Numeric type.
             {
-                TracerTriggerCondition.NumericCompareOp numericCompareType = (TracerTriggerCondition.NumericCompareOp)(intAlertType & 255);
+                TracerTriggerCondition.NumericCompareOp numericCompareType = (TracerTriggerCondition.NumericCompareOp)(triggerConditionWord & 255);
 
                 double   firstValue  = 0;
                 double   secondValue = 0;
@@ -520,7 +517,7 @@ namespace Prj_DataTracer.Model
             bwReq.Write(comm.ReverseBytes((ushort)0x8005));
             // 3. Length
             ushort length = 0x2;
-            bwReq.Write(comm.ReverseBytes((ushort)length));
+            bwReq.Write(comm.ReverseBytes(length));
 
             // 4. Triggered register index
             bwReq.Write(comm.ReverseBytes(triggeredRegisterIndex));
@@ -585,8 +582,8 @@ namespace Prj_DataTracer.Model
                 for (int i = 0; i < recordCount; i++)
                 {
                     // For i = 3 this gives 8, the mask for bit 3.
-                    uint result   = (uint)Math.Pow(2, (i));
-                    if ((value & result) == result)
+                    uint mask     = (uint)Math.Pow(2, (i));
+                    if ((value & mask) == mask)
                     {
                         bitRecords[i] = true;
                     }
@@ -647,7 +644,7 @@ namespace Prj_DataTracer.Model
             bwReq.Write(comm.ReverseBytes((ushort)0x8006));
             // 3. Length
             ushort length = 0x0;
-            bwReq.Write(comm.ReverseBytes((ushort)length));
+            bwReq.Write(comm.ReverseBytes(length));
 
 
             // 5. CRC
@@ -690,9 +687,7 @@ namespace Prj_DataTracer.Model
 
             // For example, 1231, 2359 and 4599 give Dec 31, 23:59:45. The hundredths are dropped,
             // and out-of-range parts throw ArgumentOutOfRangeException.
-            DateTime dTime = new DateTime(year, monthDay/100, monthDay%100, hourMin/100, hourMin%100, secondMS10/100);
-
-            return dTime;
+            return new DateTime(year, monthDay/100, monthDay%100, hourMin/100, hourMin%100, secondMS10/100);
         }
         #endregion
 
@@ -712,7 +707,7 @@ namespace Prj_DataTracer.Model
             bwReq.Write(comm.ReverseBytes((ushort)0x8007));
             // 3. Length
             ushort length = 0x0000;
-            bwReq.Write(comm.ReverseBytes((ushort)length));
+            bwReq.Write(comm.ReverseBytes(length));
 
             // 4. CRC
             bwReq.Write(comm.ReverseBytes((ushort)AH_CRC.GetChecksum(msReq.ToArray())));
@@ -824,10 +819,8 @@ namespace Prj_DataTracer.Model
             // If the most significant bit of Function Code is set
             if (functionCode > (0x4200 + ExceptionResponseBit))
             {
-                const ushort ExceptionBit = 0x8000;
-
                 // Get the exception function code.
-                ushort exceptionFunctionCode = (ushort)(functionCode - ExceptionBit);
+                ushort exceptionFunctionCode = (ushort)(functionCode - ExceptionResponseBit);
 
                 // A code above 0xC200 that is not FunctionCode with the top bit set is reported as
                 // an unrecognized function code.
@@ -838,52 +831,52 @@ namespace Prj_DataTracer.Model
                 }
 
                 // Get the input action type language support message. 
-                CulturesHelper cls = new CulturesHelper(new Prj_DataTracer.Properties.Language());
+                CulturesHelper culturesHelper = new CulturesHelper(new Prj_DataTracer.Properties.Language());
                 string exceptionMessage = "";
 
                 switch (actTypeOrExceptionCode)
                 {
                     case ExcpCode_DownloadConf_IllegalRegister:
-                        exceptionMessage = cls.GetString(ScopeDTracerLangMsgKey.Msg_DownloadConf_IllegalRegister.ToString());
+                        exceptionMessage = culturesHelper.GetString(ScopeDTracerLangMsgKey.Msg_DownloadConf_IllegalRegister.ToString());
 
                         // Register is not exist.
                         break;
                     case ExcpCode_DownloadConf_IncorrectByteLength:
                         // Request Byte length is incorrect.
-                        exceptionMessage = cls.GetString(ScopeDTracerLangMsgKey.Msg_DownloadConf_IncorrectByteLength.ToString());
+                        exceptionMessage = culturesHelper.GetString(ScopeDTracerLangMsgKey.Msg_DownloadConf_IncorrectByteLength.ToString());
                         break;
                     case ExcpCode_DownloadConf_DeviceCountOutRange:
-                        exceptionMessage = cls.GetString(ScopeDTracerLangMsgKey.Msg_MaxMonitorDeviceNum.ToString());
+                        exceptionMessage = culturesHelper.GetString(ScopeDTracerLangMsgKey.Msg_MaxMonitorDeviceNum.ToString());
                         // The message template is filled with a limit of 20 registers.
                         exceptionMessage = string.Format(exceptionMessage,
-                                                        20);
+                                                        DataTracer.MaxDevice);
                         break;
                     case ExcpCode_DownloadConf_LoggerIsRunning:
-                        exceptionMessage = cls.GetString(ScopeDTracerLangMsgKey.Msg_DownloadConf_LoggerIsRunning.ToString());
+                        exceptionMessage = culturesHelper.GetString(ScopeDTracerLangMsgKey.Msg_DownloadConf_LoggerIsRunning.ToString());
                         break;
                     case ExcpCode_DownloadConf_SamplePeriodOutRange:
-                        exceptionMessage = cls.GetString(ScopeDTracerLangMsgKey.Msg_DownloadConf_SamplePeriodOutRange.ToString());
+                        exceptionMessage = culturesHelper.GetString(ScopeDTracerLangMsgKey.Msg_DownloadConf_SamplePeriodOutRange.ToString());
                         break;
                     case ExcpCode_TriggConf_TriggPosOutRange:
-                        exceptionMessage = cls.GetString(ScopeDTracerLangMsgKey.Msg_TriggConf_TriggPosOutRange.ToString());
+                        exceptionMessage = culturesHelper.GetString(ScopeDTracerLangMsgKey.Msg_TriggConf_TriggPosOutRange.ToString());
                         break;
                     case ExcpCode_TriggConf_TriggTypeOutRange:
-                        exceptionMessage = cls.GetString(ScopeDTracerLangMsgKey.Msg_TriggConf_TriggTypeOutRange.ToString());
+                        exceptionMessage = culturesHelper.GetString(ScopeDTracerLangMsgKey.Msg_TriggConf_TriggTypeOutRange.ToString());
                         break;
                     case ExcpCode_UploadConf_NoDeviceOrSampleParamsDefined:
-                        exceptionMessage = cls.GetString(ScopeDTracerLangMsgKey.Msg_UploadConf_NoDeviceOrSampleParamsDefined.ToString());
+                        exceptionMessage = culturesHelper.GetString(ScopeDTracerLangMsgKey.Msg_UploadConf_NoDeviceOrSampleParamsDefined.ToString());
                         break;
                     case ExcpCode_UploadRecord_SpecificRegiserOutRange:
-                        exceptionMessage = cls.GetString(ScopeDTracerLangMsgKey.Msg_UploadRecord_SpecificRegiserOutRange.ToString());
+                        exceptionMessage = culturesHelper.GetString(ScopeDTracerLangMsgKey.Msg_UploadRecord_SpecificRegiserOutRange.ToString());
                         break;
                     case ExcpCode_Common_InvalidDataTypeOrActType:
-                        exceptionMessage = cls.GetString(ScopeDTracerLangMsgKey.Msg_Common_InvalidDataTypeOrActType.ToString());
+                        exceptionMessage = culturesHelper.GetString(ScopeDTracerLangMsgKey.Msg_Common_InvalidDataTypeOrActType.ToString());
                         break;
                     case ExcpCode_TriggConf_TriggModeOutRange:
-                        exceptionMessage = cls.GetString(ScopeDTracerLangMsgKey.Msg_TriggConf_TriggModeOutRange.ToString());
+                        exceptionMessage = culturesHelper.GetString(ScopeDTracerLangMsgKey.Msg_TriggConf_TriggModeOutRange.ToString());
                         break;
                     case ExcpCode_TriggConf_InvalidTriggValue:
-                        exceptionMessage = cls.GetString(ScopeDTracerLangMsgKey.Msg_TriggConf_InvalidTriggValue.ToString());
+                        exceptionMessage = culturesHelper.GetString(ScopeDTracerLangMsgKey.Msg_TriggConf_InvalidTriggValue.ToString());
                         break;
                     // Unlisted codes fall back to an English message with the code in hexadecimal.
                     default:

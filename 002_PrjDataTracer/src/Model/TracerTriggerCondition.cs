@@ -83,9 +83,7 @@ namespace Prj_DataTracer.Model
         /// </summary>
         public override string ToString()
         {
-            string rs = "";
-            rs += ((short)highByte).ToString() + "," + lowByte.ToString() + "," + word1.ToString("R", CultureInfo.InvariantCulture) + "," + word2.ToString("R", CultureInfo.InvariantCulture);
-            return rs;
+            return ((short)highByte).ToString() + "," + lowByte.ToString() + "," + word1.ToString("R", CultureInfo.InvariantCulture) + "," + word2.ToString("R", CultureInfo.InvariantCulture);
         }
 
         /// <summary>
