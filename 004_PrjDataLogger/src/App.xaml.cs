@@ -11,7 +11,7 @@ namespace Prj_DataLogger
     public partial class App : Application
     {
         /////************ Private Varibales ***********/////
-        static CulturesHelper cultruesHelper = null;
+        static CulturesHelper culturesHelper = null;
 
         /////************ Public Varibales ***********/////
         /// <summary>
@@ -22,11 +22,11 @@ namespace Prj_DataLogger
         {
             get
             {
-                return cultruesHelper;
+                return culturesHelper;
             }
             private set
             {
-                cultruesHelper = value;
+                culturesHelper = value;
             }
         }
 
@@ -37,7 +37,7 @@ namespace Prj_DataLogger
         /// </summary>
         private void Application_Startup(object sender, StartupEventArgs e)
         {
-            ObjectDataProvider provider = (Current as App).Resources["LanguageProvider"] as ObjectDataProvider;
+            ObjectDataProvider provider = Current.Resources["LanguageProvider"] as ObjectDataProvider;
 
             // CulturesHelper has no parameterless constructor, so the provider gets its constructor
             // parameters here and creates it once, when the deferral ends.

@@ -276,8 +276,7 @@ namespace Prj_DataLogger.Model
         /// </summary>
         public string GetCompositeSymbolName(int sampleSrcNo, string symbolName)
         {
-            string compositeSymbolName = string.Format("SampleSrc_{0}", sampleSrcNo);
-            return compositeSymbolName;
+            return string.Format("SampleSrc_{0}", sampleSrcNo);
         }
 
         /// <summary>
@@ -358,10 +357,10 @@ namespace Prj_DataLogger.Model
         {
             DataLoggerProtocol dlp = new DataLoggerProtocol();
             byte[] reqPacket = dlp.GenFunc42xxAct0000ReqPacket(DataLoggerProtocol.LoggerActionOrState.Act_GetLoggerState);
-            ScopeComMgr comMrg = GetComMgr();
-            comMrg.SendReq(reqPacket);
-            byte[] responsePacket = comMrg.GetResp();
-            comMrg.Close();
+            ScopeComMgr comMgr = GetComMgr();
+            comMgr.SendReq(reqPacket);
+            byte[] responsePacket = comMgr.GetResp();
+            comMgr.Close();
             return dlp.ParseFunc42xxAct0000Resp(responsePacket);
         }
 
@@ -369,7 +368,7 @@ namespace Prj_DataLogger.Model
         {
             
             string driverName = "AS300";
-            string portIndex = "";
+            string driverID = "";
             string targetIP = "127.0.0.1";
             if (IspConfig != null && IspConfig.DriverName != null && IspConfig.DriverName.Trim().Length > 0)
                 driverName = IspConfig.DriverName;
@@ -377,10 +376,10 @@ namespace Prj_DataLogger.Model
                 && !IspConfig.PLC_IP.Equals("0.0.0.0", StringComparison.OrdinalIgnoreCase))
                 targetIP = IspConfig.PLC_IP;
             if (IspConfig != null)
-                portIndex = IspConfig.DriverID;
+                driverID = IspConfig.DriverID;
            
 
-            return ScopeComMgr.GetUsbVirtualComMgr(driverName, portIndex, targetIP, (Window)null);
+            return ScopeComMgr.GetUsbVirtualComMgr(driverName, driverID, targetIP, null);
         }
 
         /// <summary>
@@ -391,10 +390,10 @@ namespace Prj_DataLogger.Model
         {
             DataLoggerProtocol dlp = new DataLoggerProtocol();
             byte[] reqPacket = dlp.GenFunc42xxAct0000ReqPacket(toState);
-            ScopeComMgr comMrg = GetComMgr();
-            comMrg.SendReq(reqPacket);
-            byte[] responsePacket = comMrg.GetResp();
-            comMrg.Close();
+            ScopeComMgr comMgr = GetComMgr();
+            comMgr.SendReq(reqPacket);
+            byte[] responsePacket = comMgr.GetResp();
+            comMgr.Close();
             dlp.ParseFunc42xxAct0000Resp(responsePacket);
         }
 
@@ -450,10 +449,10 @@ namespace Prj_DataLogger.Model
             DataLoggerProtocol dlp = new DataLoggerProtocol();
             byte[] reqPacket = dlp.GenFunc42xxAct0001ReqPacket(
                 bitDevices, wordDevices, realDevices);
-            ScopeComMgr comMrg = GetComMgr();
-            comMrg.SendReq(reqPacket);
-            byte[] responsePacket = comMrg.GetResp();
-            comMrg.Close();
+            ScopeComMgr comMgr = GetComMgr();
+            comMgr.SendReq(reqPacket);
+            byte[] responsePacket = comMgr.GetResp();
+            comMgr.Close();
             dlp.ParseFunc42xxAct0001Resp(responsePacket);
         }
 
@@ -461,10 +460,10 @@ namespace Prj_DataLogger.Model
         {
             DataLoggerProtocol dlp = new DataLoggerProtocol();
             byte[] reqPacket = dlp.GenFunc42xxAct0002ReqPacket(samplingConfig);
-            ScopeComMgr comMrg = GetComMgr();
-            comMrg.SendReq(reqPacket);
-            byte[] responsePacket = comMrg.GetResp();
-            comMrg.Close();
+            ScopeComMgr comMgr = GetComMgr();
+            comMgr.SendReq(reqPacket);
+            byte[] responsePacket = comMgr.GetResp();
+            comMgr.Close();
             dlp.ParseFunc42xxAct0002Resp(responsePacket);
         }
 
@@ -483,10 +482,10 @@ namespace Prj_DataLogger.Model
             {
                 DataLoggerProtocol dlp = new DataLoggerProtocol();
                 byte[] reqPacket = dlp.GenFunc42xxAct0003ReqPacket();
-                ScopeComMgr comMrg = GetComMgr();
-                comMrg.SendReq(reqPacket);
-                byte[] responsePacket = comMrg.GetResp();
-                comMrg.Close();
+                ScopeComMgr comMgr = GetComMgr();
+                comMgr.SendReq(reqPacket);
+                byte[] responsePacket = comMgr.GetResp();
+                comMgr.Close();
                 dlp.ParseFunc42xxAct0003Resp(responsePacket, ref bitDevices, ref wordDevices, ref realDevices);
             }
             catch (Exception)
@@ -504,10 +503,10 @@ namespace Prj_DataLogger.Model
             {
                 DataLoggerProtocol dlp = new DataLoggerProtocol();
                 byte[] reqPacket = dlp.GenFunc42xxAct0004ReqPacket();
-                ScopeComMgr comMrg = GetComMgr();
-                comMrg.SendReq(reqPacket);
-                byte[] responsePacket = comMrg.GetResp();
-                comMrg.Close();
+                ScopeComMgr comMgr = GetComMgr();
+                comMgr.SendReq(reqPacket);
+                byte[] responsePacket = comMgr.GetResp();
+                comMgr.Close();
                 config = dlp.ParseFunc42xxAct0004Resp(responsePacket);
             }
             catch (Exception)
@@ -580,12 +579,12 @@ namespace Prj_DataLogger.Model
                         bool[] bResolveList = null;
                         int[] wdResolveList = null;
                         float[] fResolveList = null;
-                        int samples = 0;
-                        int rtValue = dlp.ParseFunc42xxAct0005Resp(responsePacket, type,
-                            ref bResolveList, ref wdResolveList, ref fResolveList, ref samples);
-                        // A reply with zero samples ends the loop. Its lists are still plotted if
+                        int remainRecordCount = 0;
+                        dlp.ParseFunc42xxAct0005Resp(responsePacket, type,
+                            ref bResolveList, ref wdResolveList, ref fResolveList, ref remainRecordCount);
+                        // A reply with no records remaining ends the loop. Its lists are still plotted if
                         // they are non-null.
-                        continueFlag = samples > 0;
+                        continueFlag = remainRecordCount > 0;
                         var ch = pair.Value.Channel;
                         if (type == DeviceInfo.DeviceDataType.Type_Bit)
                         {
@@ -641,7 +640,7 @@ namespace Prj_DataLogger.Model
             // After the loop, counter holds the sample count of the last device only. The parent
             // channel gets that many zero points on the same time grid, so its span matches the
             // recorded time range.
-            ScopeChannel parentChannel = FindChannel("ParentChannel");
+            ScopeChannel parentChannel = FindChannel(ScopeChannelMgr.ParentChannelName);
             for (int i = 0; i < counter; i++)
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
@@ -689,10 +688,10 @@ namespace Prj_DataLogger.Model
         {
             DataLoggerProtocol dlp = new DataLoggerProtocol();
             byte[] reqPacket = dlp.GenFunc42xxAct0006ReqPacket();
-            ScopeComMgr comMrg = GetComMgr();
-            comMrg.SendReq(reqPacket);
-            byte[] responsePacket = comMrg.GetResp();
-            comMrg.Close();
+            ScopeComMgr comMgr = GetComMgr();
+            comMgr.SendReq(reqPacket);
+            byte[] responsePacket = comMgr.GetResp();
+            comMgr.Close();
             return dlp.ParseFunc42xxAct0006Resp(responsePacket);
         }
 
@@ -706,10 +705,10 @@ namespace Prj_DataLogger.Model
         {
             DataLoggerProtocol dlp = new DataLoggerProtocol();
             byte[] reqPacket = dlp.GenFunc42xxAct0007ReqPacket();
-            ScopeComMgr comMrg = GetComMgr();
-            comMrg.SendReq(reqPacket);
-            byte[] responsePacket = comMrg.GetResp();
-            comMrg.Close();
+            ScopeComMgr comMgr = GetComMgr();
+            comMgr.SendReq(reqPacket);
+            byte[] responsePacket = comMgr.GetResp();
+            comMgr.Close();
 
             bool[] bResolveList = null;
             Int32[] wResolveList = null;
@@ -737,11 +736,9 @@ namespace Prj_DataLogger.Model
             {
                 foreach (Int32 w in wResolveList)
                 {
-                    ScopeDevice sd = null;
                     Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
-                        sd = sortedList[index++];
-                        sd.Channel.AddOneDot(w);
+                        sortedList[index++].Channel.AddOneDot(w);
                     }));
                 }
             }
@@ -758,7 +755,7 @@ namespace Prj_DataLogger.Model
             }
             // The parent channel gets a zero point on each poll so its time span keeps pace with
             // the device channels. It is skipped if the channel does not exist.
-            parentChannel = FindChannel("ParentChannel");
+            parentChannel = FindChannel(ScopeChannelMgr.ParentChannelName);
             if (parentChannel != null)
             {
                 Application.Current.Dispatcher.Invoke(new Action(() =>
@@ -1131,7 +1128,7 @@ namespace Prj_DataLogger.Model
                         // other state ends as Offline through the caller's handler.
                         throw new Exception("cannot recognize logger state...");
                     }
-                    ((Plotter2D)mgr.Plotter).FitToView();
+                    mgr.Plotter.FitToView();
                 }
             }
         }
@@ -1235,7 +1232,7 @@ namespace Prj_DataLogger.Model
                 if (loggerInfo.LoggerState == DataLoggerProtocol.LoggerActionOrState.ActSt_Stop)
                     SwitchStateTo(toState);
                 ToDo = toToDo;
-                ((Plotter2D)mgr.Plotter).FitToView();
+                mgr.Plotter.FitToView();
                 waitingMainThread = false;
             }));
             if (exceptionMsg != null)
@@ -1301,7 +1298,7 @@ namespace Prj_DataLogger.Model
                     }
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 throw new ScopeApException(ScopeDLoggerLangMsgKey.Msg_ReadConfigFileFailed);
             }

@@ -18,7 +18,7 @@ namespace Prj_DataLogger.Model
         /// <summary>
         /// 状态动作码, generic function code
         /// </summary>
-        const UInt16 FunctionCode = (UInt16)0x42A1;
+        const UInt16 FunctionCode = 0x42A1;
 
         private void SkipTwoBytes(BinaryReader reader)
         {
@@ -93,7 +93,7 @@ namespace Prj_DataLogger.Model
             // Function code and every following 16-bit or 32-bit field go through ReverseBytes, so
             // BinaryWriter's little-endian output is turned into the reversed byte order the
             // logger expects; dropping a reversal corrupts that field.
-            writer.Write(comm.ReverseBytes((UInt16)0x42A1));						// Function Code 
+            writer.Write(comm.ReverseBytes(FunctionCode));						// Function Code 
             writer.Write(comm.ReverseBytes((UInt16)0x0000));						// Function Action Code
             // Body length counts only the 2-byte action code that follows, not the checksum.
             writer.Write(comm.ReverseBytes((ushort)2));						// MessageBodyLength
@@ -150,7 +150,7 @@ namespace Prj_DataLogger.Model
 
             COMMGRLib comm = new COMMGRLib();
             writer.Write((byte)1);	// Reporter
-            writer.Write(comm.ReverseBytes((UInt16)0x42A1));						// Function Code 
+            writer.Write(comm.ReverseBytes(FunctionCode));						// Function Code 
             writer.Write(comm.ReverseBytes((UInt16)0x0001));						// Function Action Code
 
             // Three 2-byte counts plus 4 bytes per register, e.g. 2 bit, 1 word and 0 real devices
@@ -206,7 +206,7 @@ namespace Prj_DataLogger.Model
 
             COMMGRLib comm = new COMMGRLib();
             writer.Write((byte)1);	// Reporter
-            writer.Write(comm.ReverseBytes((UInt16)0x42A1));						// Function Code 
+            writer.Write(comm.ReverseBytes(FunctionCode));						// Function Code 
             writer.Write(comm.ReverseBytes((UInt16)0x0002));						// Function Action Code
             // Six bytes: period, point count and full-memory mode, 2 bytes each.
             writer.Write(comm.ReverseBytes((ushort)6));						// MessageBodyLength
@@ -245,7 +245,7 @@ namespace Prj_DataLogger.Model
 
             COMMGRLib comm = new COMMGRLib();
             writer.Write((byte)1);	// Reporter
-            writer.Write(comm.ReverseBytes((UInt16)0x42A1));						// Function Code 
+            writer.Write(comm.ReverseBytes(FunctionCode));						// Function Code 
             writer.Write(comm.ReverseBytes((UInt16)0x0003));						// Function Action Code
 
             writer.Write(comm.ReverseBytes((UInt16)0));	// MessageBodyLength
@@ -305,7 +305,7 @@ namespace Prj_DataLogger.Model
 
             COMMGRLib comm = new COMMGRLib();
             writer.Write((byte)1);	// Reporter
-            writer.Write(comm.ReverseBytes((UInt16)0x42A1));						// Function Code 
+            writer.Write(comm.ReverseBytes(FunctionCode));						// Function Code 
             writer.Write(comm.ReverseBytes((UInt16)0x0004));						// Function Action Code
 
             writer.Write(comm.ReverseBytes((UInt16)0));	// MessageBodyLength
@@ -349,7 +349,7 @@ namespace Prj_DataLogger.Model
 
             COMMGRLib comm = new COMMGRLib();
             writer.Write((byte)1);	// Reporter
-            writer.Write(comm.ReverseBytes((UInt16)0x42A1));						// Function Code 
+            writer.Write(comm.ReverseBytes(FunctionCode));						// Function Code 
             writer.Write(comm.ReverseBytes((UInt16)0x0005));						// Function Action Code
 
             writer.Write(comm.ReverseBytes((UInt16)2));	// MessageBodyLength
@@ -400,8 +400,8 @@ namespace Prj_DataLogger.Model
                 UInt32 allRecords = comm.ReverseBytes(reader.ReadUInt32());
                 for (int i = 0; i < recordCount; i++)
                 {
-                    UInt32 j = (UInt32)System.Math.Pow(2, i);
-                    bitRecords[i] = (allRecords & j) == j ? true : false;
+                    UInt32 mask = (UInt32)System.Math.Pow(2, i);
+                    bitRecords[i] = (allRecords & mask) == mask;
                 }
             }
             else if (type == DeviceInfo.DeviceDataType.Type_DWord || type == DeviceInfo.DeviceDataType.Type_Word)
@@ -434,7 +434,7 @@ namespace Prj_DataLogger.Model
 
             COMMGRLib comm = new COMMGRLib();
             writer.Write((byte)1);	// Reporter
-            writer.Write(comm.ReverseBytes((UInt16)0x42A1));						// Function Code 
+            writer.Write(comm.ReverseBytes(FunctionCode));						// Function Code 
             writer.Write(comm.ReverseBytes((UInt16)0x0006));						// Function Action Code
 
             writer.Write(comm.ReverseBytes((UInt16)0));	// MessageBodyLength
@@ -461,16 +461,14 @@ namespace Prj_DataLogger.Model
             // The 8 bytes hold four 16-bit decimal fields: year, MMDD, HHMM and SS followed by two
             // more digits. For example 2024, 1231, 2359, 5907 gives 2024-12-31 23:59:59; the last
             // two digits are dropped.
-            UInt64 i = comm.ReverseBytes(reader.ReadUInt64());
-            UInt16 yyyy = (UInt16)(i >> 48);
-            UInt16 mmdd = (UInt16)((i >> 32) & (UInt64)0xffff);
-            UInt16 hhmm = (UInt16)((i >> 16) & (UInt64)0xffff);
-            UInt16 sscc = (UInt16)((i) & (UInt64)0xffff);
+            UInt64 dateTimeFields = comm.ReverseBytes(reader.ReadUInt64());
+            UInt16 yyyy = (UInt16)(dateTimeFields >> 48);
+            UInt16 mmdd = (UInt16)((dateTimeFields >> 32) & 0xffff);
+            UInt16 hhmm = (UInt16)((dateTimeFields >> 16) & 0xffff);
+            UInt16 sscc = (UInt16)(dateTimeFields & 0xffff);
             // Out-of-range fields, such as month 0 or an all-zero body, make DateTime throw
             // ArgumentOutOfRangeException.
-            DateTime date = new DateTime(yyyy, mmdd / 100, mmdd % 100, hhmm / 100, hhmm % 100, sscc / 100);
-
-            return date;
+            return new DateTime(yyyy, mmdd / 100, mmdd % 100, hhmm / 100, hhmm % 100, sscc / 100);
         }
         #endregion
 
@@ -482,7 +480,7 @@ namespace Prj_DataLogger.Model
 
             COMMGRLib comm = new COMMGRLib();
             writer.Write((byte)1);	// Reporter
-            writer.Write(comm.ReverseBytes((UInt16)0x42A1));						// Function Code 
+            writer.Write(comm.ReverseBytes(FunctionCode));						// Function Code 
             writer.Write(comm.ReverseBytes((UInt16)0x0007));						// Function Action Code
 
             writer.Write(comm.ReverseBytes((UInt16)0));	// MessageBodyLength
@@ -557,10 +555,10 @@ namespace Prj_DataLogger.Model
             // An exception response carries the function code with 0x8000 added and the exception
             // code in the action field. Only codes above 0xC200 are treated this way, so 0x42A1 +
             // 0x8000 = 0xC2A1 passes; any other such code throws as not recognized.
-            if (functionCode > (UInt16)0xC200)
+            if (functionCode > 0xC200)
             {
-                UInt16 re = (UInt16)(functionCode - (UInt16)0x8000);
-                if (re != 0x42A1) throw new ScopeApException("Not Recognized function code = {0}", string.Format("{0:X}", re));
+                UInt16 exceptionFunctionCode = (UInt16)(functionCode - 0x8000);
+                if (exceptionFunctionCode != FunctionCode) throw new ScopeApException("Not Recognized function code = {0}", string.Format("{0:X}", exceptionFunctionCode));
 
                 CulturesHelper ch = new CulturesHelper(new Prj_DataLogger.Properties.Language());
                 string err = "";
@@ -574,8 +572,8 @@ namespace Prj_DataLogger.Model
                         break;
                     case ExcpCode_DownloadConf_DeviceCountOutRange:
                         err = ch.GetString(ScopeDLoggerLangMsgKey.Msg_DownloadConf_DeviceCountOutRange.ToString());
-                        // The device-count message is filled in with the fixed limit 20.
-                        err = string.Format(err, 20);
+                        // The device-count message is filled in with the fixed limit MaxDevice (20).
+                        err = string.Format(err, DataLogger.MaxDevice);
                         break;
                     case ExcpCode_DownloadConf_LoggerIsRunning:
                         err = ch.GetString(ScopeDLoggerLangMsgKey.Msg_DownloadConf_LoggerIsRunning.ToString());
