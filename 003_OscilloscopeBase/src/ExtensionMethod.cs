@@ -12,9 +12,7 @@ static class ExtensionMethod
     {
         FieldInfo fi = value.GetType().GetField(value.ToString());
         DescriptionAttribute[] attributes = (DescriptionAttribute[])fi.GetCustomAttributes(typeof(DescriptionAttribute), false);
-        string strValue = attributes.Length > 0 ? attributes[0].Description : value.ToString();
-
-        return strValue;
+        return attributes.Length > 0 ? attributes[0].Description : value.ToString();
     }
 
 }

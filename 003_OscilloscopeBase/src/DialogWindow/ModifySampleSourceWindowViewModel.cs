@@ -269,7 +269,6 @@ namespace OscilloscopeBase.DialogWindow
             try
             {
                 List<DeviceTableData> sInfoes = new List<DeviceTableData>();
-                DeviceDataTypeChecker deviceDataChecker = new DeviceDataTypeChecker();
 
                 if (symbolInfoes != null)
                 {

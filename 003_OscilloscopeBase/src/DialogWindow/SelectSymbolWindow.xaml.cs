@@ -122,8 +122,8 @@ namespace OscilloscopeBase.DialogWindow
         /// </summary>
         private static void OnDialogResultConfigChanged(DependencyObject dp, DependencyPropertyChangedEventArgs e)
         {
-            SelectSymbolWindow selSybolWnd = dp as SelectSymbolWindow;
-            if (selSybolWnd != null)
+            SelectSymbolWindow selSymbolWnd = dp as SelectSymbolWindow;
+            if (selSymbolWnd != null)
             {
                 EnumDialogResult result = (EnumDialogResult)e.NewValue;
                 if (result == EnumDialogResult.DoNothing)
@@ -132,12 +132,12 @@ namespace OscilloscopeBase.DialogWindow
                 }
                 else if (result == EnumDialogResult.DialogResultTrue)
                 {
-                    selSybolWnd.DialogResult = true;
+                    selSymbolWnd.DialogResult = true;
                 }
                 else if (result == EnumDialogResult.DialogResultFalse)
                 {
-                    selSybolWnd.DialogResult = false;
-                    selSybolWnd.Close();
+                    selSymbolWnd.DialogResult = false;
+                    selSymbolWnd.Close();
                 }
             }
         }

@@ -38,7 +38,7 @@ namespace OscilloscopeBase.General
         {
             // Enum values 11 and up are written to the tracer file, all lower values to the logger
             // file.
-            if ((int)type >= 11)
+            if (type >= FilePathNoteType.DataTracer_SaveAll)
                 return DataTracerPathNote_FilePath;
             else
                 return DataLoggerPathNote_FilePath;

@@ -128,34 +128,34 @@ namespace OscilloscopeBase.Helper
         /// Main constructor. It stores the shared application and provider key, then finds cultures
         /// from the satellite folders next to the executable.
         /// </summary>
-        public CulturesHelper(Application application,object resxInstacne,string providerKeyInResources)
+        public CulturesHelper(Application application,object resxInstance,string providerKeyInResources)
         {
             CulturesHelper.application = application; //設定Application.Current
-            this.resxInstance = resxInstacne;
-            resources.Add(resxInstacne, storedLanguageData);
+            this.resxInstance = resxInstance;
+            resources.Add(resxInstance, storedLanguageData);
             CulturesHelper.providerKeyInResources = providerKeyInResources;
 
 
             // 找支援的語言
-            CultureInfo defaultCultahre = new CultureInfo(""); // 使用者介面語言中找不到要使用的語言 將使用此語言替代
-            CultureInfo[] Allcultures = CultureInfo.GetCultures(CultureTypes.AllCultures);  // 取得所有語言
+            CultureInfo defaultCulture = new CultureInfo(""); // 使用者介面語言中找不到要使用的語言 將使用此語言替代
+            CultureInfo[] allCultures = CultureInfo.GetCultures(CultureTypes.AllCultures);  // 取得所有語言
 
             // A subfolder counts only when its name matches a known culture name, ignoring case,
             // for example "en-US".
             string[] dirNames = System.IO.Directory.GetDirectories(AppDomain.CurrentDomain.BaseDirectory);
             foreach (string dirName in dirNames)
             {
-                System.IO.DirectoryInfo dirinfo = new System.IO.DirectoryInfo(dirName);
-                if (Allcultures.FirstOrDefault(c => c.Name.ToUpper() == dirinfo.Name.ToUpper()) != null)
+                System.IO.DirectoryInfo dirInfo = new System.IO.DirectoryInfo(dirName);
+                if (allCultures.FirstOrDefault(c => c.Name.ToUpper() == dirInfo.Name.ToUpper()) != null)
                 {
                     // The folder's culture is recorded even when the satellite check below fails,
                     // but it is added to the list only if it passes.
-                    defaultCultahre = CultureInfo.GetCultureInfo(dirinfo.Name);
+                    defaultCulture = CultureInfo.GetCultureInfo(dirInfo.Name);
 
                     //子目錄檢查
-                    if (dirinfo.GetFiles(System.IO.Path.GetFileNameWithoutExtension(System.Windows.Forms.Application.ExecutablePath) + ".resources.dll").Length > 0)
+                    if (dirInfo.GetFiles(System.IO.Path.GetFileNameWithoutExtension(System.Windows.Forms.Application.ExecutablePath) + ".resources.dll").Length > 0)
                     {
-                        supportedCultures.Add(defaultCultahre);           // 檢查符合後 再新增到支援的語言中 避免下CultureInfo.GetCultureInfo("en-US")卻沒有en-US子目錄檔案的狀況
+                        supportedCultures.Add(defaultCulture);           // 檢查符合後 再新增到支援的語言中 避免下CultureInfo.GetCultureInfo("en-US")卻沒有en-US子目錄檔案的狀況
                     }
                 }
             }
@@ -165,10 +165,10 @@ namespace OscilloscopeBase.Helper
         /// Secondary constructor for another resx. It aligns that resx's Culture property with the
         /// current shared culture, if the property exists.
         /// </summary>
-        public CulturesHelper(object resxInstacne)
+        public CulturesHelper(object resxInstance)
         {
-            this.resxInstance = resxInstacne;
-            resources.Add(resxInstacne, storedLanguageData);
+            this.resxInstance = resxInstance;
+            resources.Add(resxInstance, storedLanguageData);
 
             PropertyInfo info = resxInstance.GetType().GetProperty(CULTURE);           
             if (info != null)
@@ -199,10 +199,10 @@ namespace OscilloscopeBase.Helper
         public bool TryGetString(string key, out string value)
         {
             value = null;
-            object propertyValue = GetStringInResx(key);
+            string propertyValue = GetStringInResx(key);
             if (propertyValue != null)
             {
-                value = (string)propertyValue;
+                value = propertyValue;
                 return true;
             }
             else

@@ -29,7 +29,7 @@ namespace OscilloscopeBase.Model {
             get { return div; }
             set {
                 if (parent != null) {
-                    double newVal = (double)value;
+                    double newVal = value;
                     if (newVal <= 0) newVal = defaultDiv;
                     div = newVal;
                     TransformMax = parent.TransformMax * (div / parent.Div);
@@ -46,7 +46,7 @@ namespace OscilloscopeBase.Model {
         private const double defaultDiv = 1;
         private const double transformMin = 0;
         private double transformMax = 100;    // In fact, rect.yMax might not be 100...
-        private double div = 1;
+        private double div = defaultDiv;
         private int shiftDivs = 0;
     }
 }

@@ -13,8 +13,6 @@ using Microsoft.Research.DynamicDataDisplay.Charts.DataToScreenTransforms;
 using Microsoft.Research.DynamicDataDisplay.Common;
 
 namespace OscilloscopeBase.Model {
-    using SystemColors = System.Windows.SystemColors;
-
     /// <summary>
     /// One plotted trace. The parent is an invisible reference line on the main plotter. Each child
     /// draws on its own InjectedPlotter, vertically mapped onto the parent's range.
@@ -111,7 +109,7 @@ namespace OscilloscopeBase.Model {
 
             EnumerableDataSource<Point> pointsOfLinePlotter = new EnumerableDataSource<Point>(points);
             this.usingHorizAxis = horizontalAxisType;
-            pointsOfLinePlotter.SetXMapping(p => p.X);    // each point has only x and y properties, and we&#39;re going to show x and y as they are
+            pointsOfLinePlotter.SetXMapping(p => p.X);    // each point has only x and y properties, and we're going to show x and y as they are
             pointsOfLinePlotter.SetYMapping(p => p.Y);
 
             this.parent = parent;
@@ -237,7 +235,7 @@ namespace OscilloscopeBase.Model {
             if (dotCounter % downSampleLength == 0) {
                 y = ConvertToSelectedDataType(dWordDisplayType, y);
                 if (!IsParent)
-                    y += ((double)yScale.ShiftDivs * yScale.Div * NumericTicksProvider.ScopeSpan);
+                    y += (yScale.ShiftDivs * yScale.Div * NumericTicksProvider.ScopeSpan);
                 points.Add(new Point(x, y));    // Draw needs to exe ops. on y after downsampling to improve performance.
             }
 
@@ -338,12 +336,12 @@ namespace OscilloscopeBase.Model {
         /// </summary>
         public double ToParentYAxisScale(double childValue) {
             double parentTransformMax = ((parent == null) ? yScale.TransformMax : parent.GetYScale().TransformMax);
-            return parentTransformMax / (double)yScale.TransformMax * childValue;
+            return parentTransformMax / yScale.TransformMax * childValue;
         }
 
         public double ToChildYAxisScale(double parentValue) {
             double parentTransformMax = ((parent == null) ? yScale.TransformMax : parent.GetYScale().TransformMax);
-            return yScale.TransformMax / (double)parentTransformMax * parentValue;
+            return yScale.TransformMax / parentTransformMax * parentValue;
         }
         #endregion
 

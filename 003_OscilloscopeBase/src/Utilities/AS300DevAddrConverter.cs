@@ -75,7 +75,7 @@ namespace OscilloscopeBase.Utilities
         {
             StartingAddrDevPairBase[] boolAddrs = new StartingAddrDevPairBase[]
             {
-                new StartingAddrDevPairBase() { StartAddrWithoutDot = M_START, DeviceName = "M", Length = 8192 },
+                new StartingAddrDevPairBase() { StartAddrWithoutDot = M_START, DeviceName = Dev_M, Length = 8192 },
                 new StartingAddrDevPairBase() { StartAddrWithoutDot = SM_START, DeviceName = Dev_SM, Length = 4096 },
             };
 
@@ -92,34 +92,34 @@ namespace OscilloscopeBase.Utilities
             StartingAddrDevPairCanDot[] valueCanDotAddrs = new StartingAddrDevPairCanDot[]
             {
                 // X device which is without the value of Dot
-                new StartingAddrDevPairCanDot() { StartAddrWithoutDot = X_START, DeviceName = "X", Length = 64 },
+                new StartingAddrDevPairCanDot() { StartAddrWithoutDot = X_START, DeviceName = Dev_X, Length = 64 },
 
                 // X device which is with the value of Dot 
-                new StartingAddrDevPairCanDot() { StartAddrWithDot = DotX_START, DeviceName = "X", Length = 1024 },
+                new StartingAddrDevPairCanDot() { StartAddrWithDot = DotX_START, DeviceName = Dev_X, Length = 1024 },
 
                 // Y device which is without the value of Dot
-                new StartingAddrDevPairCanDot() { StartAddrWithoutDot = Y_START, DeviceName = "Y", Length = 64 },
+                new StartingAddrDevPairCanDot() { StartAddrWithoutDot = Y_START, DeviceName = Dev_Y, Length = 64 },
 
                 // Y device which is with the value of Dot
-                new StartingAddrDevPairCanDot() { StartAddrWithDot = DotY_START, DeviceName = "Y", Length = 1024 },
+                new StartingAddrDevPairCanDot() { StartAddrWithDot = DotY_START, DeviceName = Dev_Y, Length = 1024 },
 
                 // D device which is without the value of Dot
-                new StartingAddrDevPairCanDot() { StartAddrWithoutDot = D_START, DeviceName = "D", Length = 30000 },
+                new StartingAddrDevPairCanDot() { StartAddrWithoutDot = D_START, DeviceName = Dev_D, Length = 30000 },
 
                 // D device which is with the value of Dot
-                new StartingAddrDevPairCanDot() { StartAddrWithDot = DotD_START, DeviceName = "D", Length = 480000 },
+                new StartingAddrDevPairCanDot() { StartAddrWithDot = DotD_START, DeviceName = Dev_D, Length = 480000 },
 
                 // W device which is without the value of Dot
-                new StartingAddrDevPairCanDot() { StartAddrWithoutDot = W_START, DeviceName = "W", Length = 32768 },
+                new StartingAddrDevPairCanDot() { StartAddrWithoutDot = W_START, DeviceName = Dev_W, Length = 32768 },
 
                 // W device which is with the value of Dot
-                new StartingAddrDevPairCanDot() { StartAddrWithDot = DotW_START, DeviceName = "W", Length = 524288 },
+                new StartingAddrDevPairCanDot() { StartAddrWithDot = DotW_START, DeviceName = Dev_W, Length = 524288 },
 
                 // U device which is without the value of Dot
-                new StartingAddrDevPairCanDot() { StartAddrWithoutDot = U_START, DeviceName = "U", Length = 32768 },
+                new StartingAddrDevPairCanDot() { StartAddrWithoutDot = U_START, DeviceName = Dev_U, Length = 32768 },
 
                 // U device which is with the value of Dot
-                new StartingAddrDevPairCanDot() { StartAddrWithDot = DotU_START, DeviceName = "U", Length = 524288 },
+                new StartingAddrDevPairCanDot() { StartAddrWithDot = DotU_START, DeviceName = Dev_U, Length = 524288 },
             };
 
             return valueCanDotAddrs;
@@ -145,10 +145,10 @@ namespace OscilloscopeBase.Utilities
             StartingAddrDevPairBase[] boolValueAddrs = new StartingAddrDevPairBase[]
             {
                 // T device
-                new StartingAddrDevPairBase() { StartAddrWithoutDot = T_START, DeviceName = "T", Length = 512 },
+                new StartingAddrDevPairBase() { StartAddrWithoutDot = T_START, DeviceName = Dev_T, Length = 512 },
 
                 // C device
-                new StartingAddrDevPairBase() { StartAddrWithoutDot = C_START, DeviceName = "C", Length = 512 },
+                new StartingAddrDevPairBase() { StartAddrWithoutDot = C_START, DeviceName = Dev_C, Length = 512 },
 
                 // HC device
                 new StartingAddrDevPairBase() { StartAddrWithoutDot = HC_START, DeviceName = Dev_HC, Length = 256 },

@@ -180,7 +180,7 @@ namespace OscilloscopeBase.Utilities
             if (device == null)
                 throw new Exception("device is null");
 
-            device = device.Clone().ToString().ToUpper().Trim();
+            device = device.ToUpper().Trim();
 
             StartingAddrDevPairCanDot[]     valueCanDotAddrs        = GetValueCanDotStartingAddrDevDef();
             List<StartingAddrDevPairBase>   combinedPair            = new List<StartingAddrDevPairBase>();
@@ -335,7 +335,7 @@ namespace OscilloscopeBase.Utilities
         /// </summary>
         private string FindTheClosestDeviceName(StartingAddrDevPairCanDot[] startPos, uint addr)
         {
-            uint buffer = UInt32.MaxValue;
+            uint offset = UInt32.MaxValue;
             string closestDev = null;
 
             if (startPos != null)
@@ -351,7 +351,7 @@ namespace OscilloscopeBase.Utilities
                         addr <= startAddr + objStartPos.Length)
                     {
                         closestDev = objStartPos.DeviceName;
-                        buffer = addr - startAddr;
+                        offset = addr - startAddr;
                         break;
                     } // end of if
                 } // end of foreach
@@ -359,15 +359,15 @@ namespace OscilloscopeBase.Utilities
 
             if (closestDev != null)
             {
-                uint numericPos = buffer;
+                uint numericPos = offset;
                 
                 // Dot names pack 16 bits per word. An offset of 0x34 gives word 3, bit 4, so
                 // "Xx.y" becomes "X3.4". Replace is case-sensitive, so uppercase device names are
                 // never touched by the placeholder swap.
                 if( closestDev.IndexOf(Str_Dot + Str_Y) >= 0) // the device included the value of x and y?
                 {
-                    numericPos = (buffer >> 4); // both of divide 16
-                    uint yPosition = (buffer & 0xF);
+                    numericPos = (offset >> 4); // both of divide 16
+                    uint yPosition = (offset & 0xF);
                     closestDev = closestDev.Replace(Str_Y, yPosition.ToString());
                 }
                     
@@ -383,31 +383,31 @@ namespace OscilloscopeBase.Utilities
         /// </summary>
         private string GetRegexStr(StartingAddrDevPairBase[] pairs, bool withDot)
         {
-            string regExrWithDot = "";
+            string regExpr = "";
 
             if (pairs != null && pairs.Length > 0)
             {
-                regExrWithDot += "^(";
+                regExpr += "^(";
 
                 for( int i = 0 ; i < pairs.Length ; i++ )
                 {
                     StartingAddrDevPairBase objPair = pairs[i];
 
-                    regExrWithDot += objPair.DeviceName.Trim();
+                    regExpr += objPair.DeviceName.Trim();
 
                     if (i < pairs.Length - 1)
-                        regExrWithDot += "|";
+                        regExpr += "|";
                 }
 
-                regExrWithDot += ")[\\d]+";
+                regExpr += ")[\\d]+";
 
                 if (withDot)
-                    regExrWithDot += "\\.[\\d]+";
+                    regExpr += "\\.[\\d]+";
 
-                regExrWithDot += "$";
+                regExpr += "$";
             }
 
-            return regExrWithDot;
+            return regExpr;
         }
 
         #endregion

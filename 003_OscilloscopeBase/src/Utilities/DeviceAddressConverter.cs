@@ -84,7 +84,7 @@ namespace OscilloscopeBase.Utilities
             if (device == null)
                 throw new Exception("device is null");
 
-            device = device.Clone().ToString().ToUpper().Trim();
+            device = device.ToUpper().Trim();
 
             Regex regExWithDot = new Regex("^(X|Y|D|W|U)[\\d]+\\.[\\d]+$",
                                         RegexOptions.IgnoreCase | RegexOptions.Compiled);

@@ -10,11 +10,11 @@ namespace OscilloscopeBase.Model.DataClass
 		}
 	
 		
-		private string paramemter = null;
-        public string Paramemter
+		private string parameter = null;
+        public string Parameter
         {
-            get { return paramemter; }
-            set { paramemter = value; }
+            get { return parameter; }
+            set { parameter = value; }
         }
 
         private Table_Measurement selectedItem = null;

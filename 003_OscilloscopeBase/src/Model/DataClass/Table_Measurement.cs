@@ -129,11 +129,11 @@ namespace OscilloscopeBase.Model.DataClass
         }
 
 
-        private double propertionDecrement = 0.5;
-        public double PropertionDecrement
+        private double proportionDecrement = 0.5;
+        public double ProportionDecrement
         {
-            get { return propertionDecrement; }
-            set { propertionDecrement = value; OnPropertyChanged(() => PropertionDecrement); }
+            get { return proportionDecrement; }
+            set { proportionDecrement = value; OnPropertyChanged(() => ProportionDecrement); }
         }
 
         private string proportionUnit = "";        
